@@ -60,7 +60,7 @@ internal static class MultiShotAbility
                 DrawingPlayers,
                 AbilityCooldown.MultiShot,
                 profile.ArrowCost,
-                keepFirstPerson: false,
+                requireProjectile: false,
                 ref attack,
                 ref attackHold,
                 ref secondaryAttack,

@@ -78,7 +78,7 @@ internal static class RicochetAbility
                 DrawingPlayers,
                 AbilityCooldown.Ricochet,
                 profile.ArrowCost,
-                keepFirstPerson: true,
+                requireProjectile: true,
                 ref attack,
                 ref attackHold,
                 ref secondaryAttack,

@@ -1,0 +1,56 @@
+// Stand-in for BepInEx's plugin attributes (not the real loader): what the chainloader reads from a plugin type.
+using System;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public string GUID { get; }
+        public string Name { get; }
+        public Version Version { get; }
+
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            this.Version = System.Version.TryParse(Version, out var v) ? v : new Version(0, 0);
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInDependency : Attribute
+    {
+        [Flags]
+        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+
+        public string DependencyGUID { get; }
+        public DependencyFlags Flags { get; }
+        public Version MinimumVersion { get; } = new Version(0, 0);
+
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
+        {
+            this.DependencyGUID = DependencyGUID;
+            this.Flags = Flags;
+        }
+
+        public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) : this(DependencyGUID)
+        {
+            MinimumVersion = Version.TryParse(MinimumDependencyVersion, out var v) ? v : new Version(0, 0);
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInIncompatibility : Attribute
+    {
+        public string IncompatibilityGUID { get; }
+        public BepInIncompatibility(string IncompatibilityGUID) => this.IncompatibilityGUID = IncompatibilityGUID;
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInProcess : Attribute
+    {
+        public string ProcessName { get; }
+        public BepInProcess(string ProcessName) => this.ProcessName = ProcessName;
+    }
+}

@@ -1,0 +1,92 @@
+// Stand-in for UnityEngine's Input and KeyCode (not the real engine): keys are held by the host, edges computed per frame.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32, Exclaim = 33, DoubleQuote = 34, Hash = 35,
+        Dollar = 36, Percent = 37, Ampersand = 38, Quote = 39, LeftParen = 40, RightParen = 41, Asterisk = 42, Plus = 43, Comma = 44, Minus = 45,
+        Period = 46, Slash = 47, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56,
+        Alpha9 = 57, Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64, LeftBracket = 91, Backslash = 92,
+        RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96, A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105,
+        J = 106, K = 107, L = 108, M = 109, N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120,
+        Y = 121, Z = 122, LeftCurlyBracket = 123, Pipe = 124, RightCurlyBracket = 125, Tilde = 126, Delete = 127, Keypad0 = 256, Keypad1 = 257,
+        Keypad2 = 258, Keypad3 = 259, Keypad4 = 260, Keypad5 = 261, Keypad6 = 262, Keypad7 = 263, Keypad8 = 264, Keypad9 = 265, KeypadPeriod = 266,
+        KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271, KeypadEquals = 272, UpArrow = 273,
+        DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281, F1 = 282, F2 = 283,
+        F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293, F13 = 294, F14 = 295, F15 = 296,
+        Numlock = 300, CapsLock = 301, ScrollLock = 302, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307,
+        LeftAlt = 308, RightMeta = 309, RightCommand = 309, RightApple = 309, LeftMeta = 310, LeftCommand = 310, LeftApple = 310, LeftWindows = 311,
+        RightWindows = 312, AltGr = 313, Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325,
+        Mouse3 = 326, Mouse4 = 327, Mouse5 = 328, Mouse6 = 329, JoystickButton0 = 330, JoystickButton1 = 331, JoystickButton2 = 332,
+        JoystickButton3 = 333, JoystickButton4 = 334, JoystickButton5 = 335, JoystickButton6 = 336, JoystickButton7 = 337, JoystickButton8 = 338,
+        JoystickButton9 = 339, JoystickButton10 = 340, JoystickButton11 = 341, JoystickButton12 = 342, JoystickButton13 = 343, JoystickButton14 = 344,
+        JoystickButton15 = 345, JoystickButton16 = 346, JoystickButton17 = 347, JoystickButton18 = 348, JoystickButton19 = 349,
+    }
+
+    public static partial class Input
+    {
+        private static readonly HashSet<KeyCode> s_set = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
+        private static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
+
+        // Host call: the keyboard. The new state is seen from the next Host.Step.
+        public static void SetKey(KeyCode key, bool held) { lock (s_set) { if (held) s_set.Add(key); else s_set.Remove(key); } }
+        // Host call: an axis value (GetAxis returns 0 for axes never set).
+        public static void SetAxis(string axisName, float value) { s_axes[axisName] = value; }
+
+        internal static void NextFrame()
+        {
+            s_down.Clear();
+            s_up.Clear();
+            lock (s_set)
+            {
+                foreach (var k in s_set) if (!s_held.Contains(k)) s_down.Add(k);
+                foreach (var k in s_held) if (!s_set.Contains(k)) s_up.Add(k);
+                s_held.Clear();
+                s_held.UnionWith(s_set);
+            }
+        }
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static bool anyKey => s_held.Count > 0;
+        public static bool anyKeyDown => s_down.Count > 0;
+        public static string inputString { get; set; } = "";
+        public static int touchCount => 0;
+
+        public static bool GetKey(KeyCode key) => s_held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
+        public static bool GetKey(string name) => GetKey(KeyFromName(name));
+        public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
+        public static bool GetKeyUp(string name) => GetKeyUp(KeyFromName(name));
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+        public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+        public static bool GetButton(string buttonName) => false;
+        public static bool GetButtonDown(string buttonName) => false;
+        public static bool GetButtonUp(string buttonName) => false;
+
+        public static void ResetInputAxes()
+        {
+            lock (s_set) s_set.Clear();
+            s_held.Clear(); s_down.Clear(); s_up.Clear(); s_axes.Clear();
+        }
+
+        private static KeyCode KeyFromName(string name)
+        {
+            string n = name.Replace(" ", "");
+            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
+            if (n.StartsWith("[") && n.Length == 3 && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
+            if (n == "left shift" || n == "leftshift") return KeyCode.LeftShift;
+            return Enum.TryParse(n, true, out KeyCode k) ? k : throw new ArgumentException("Input Key named: " + name + " is unknown");
+        }
+    }
+}
