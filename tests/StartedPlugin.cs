@@ -23,7 +23,8 @@ public static class StartedPlugin
     {
         Directory.CreateDirectory(ConfigFolder);
         Paths.ConfigPath = ConfigFolder;
-        Chainloader.Start(typeof(Vikings_ArcherPlugin));
+        // The other two plugins load first, as the plugin's soft dependencies.
+        Chainloader.Start(typeof(AzuExtendedPlayerInventory.AzuExtendedPlayerInventoryPlugin), typeof(EpicLoot.EpicLootPlugin), typeof(Vikings_ArcherPlugin));
         return Chainloader.PluginInfos.Values.Select(info => info.Instance).OfType<Vikings_ArcherPlugin>().Single();
     });
 
@@ -36,5 +37,26 @@ public static class StartedPlugin
         Host.Reset();
         GameScene.Load();
         return plugin;
+    }
+
+    /// <summary>Loads the scene and spawns the local player holding the game's Bow, with arrows.</summary>
+    public static Player SpawnArcher(int arrows = 50, string arrowPrefab = "ArrowWood")
+    {
+        LoadScene();
+        Player player = Game.instance.SpawnPlayer(Vector3.zero);
+        Host.Step(1f / 60f);
+        Inventory inventory = player.GetInventory();
+        ItemDrop.ItemData bow = inventory.AddItem("Bow", 1, 1, 0, 0L, "");
+        if (arrows > 0) inventory.AddItem(arrowPrefab, arrows, 1, 0, 0L, "");
+        player.EquipItem(bow);
+        return player;
+    }
+
+    /// <summary>Adds one item to the player's inventory and uses it from there, as a click does.</summary>
+    public static ItemDrop.ItemData GiveAndUse(Player player, string prefab)
+    {
+        ItemDrop.ItemData item = player.GetInventory().AddItem(prefab, 1, 1, 0, 0L, "");
+        player.UseItem(player.GetInventory(), item, true);
+        return item;
     }
 }
