@@ -1,8 +1,9 @@
 // Stand-in for the game's main scene load (not the real game; a host driving call): Load() builds what the scene holds
 // (ZNet, ZNetScene with the game's own prefabs, ObjectDB, Game, GameCamera, Hud, Menu, Minimap, MessageHud, InventoryGui,
 // EnemyHud, AudioMan, ZoneSystem with flat ground) so their Awake runs. The game's prefabs are assets made once and kept:
-// the player, a Bow, two arrow kinds and their projectile, a knife, the Hammer with its piece table, the Workbench, the
-// materials the plugin's recipes name, a hostile Greyling and a passive Deer. Safe to call again after Host.Reset.
+// the player, a Bow, two arrow kinds and their projectile, a knife, a leather chest, a utility belt, the Hammer with its
+// piece table, the Workbench, the materials the plugin's recipes name, a hostile Greyling and a passive Deer.
+// Safe to call again after Host.Reset.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -149,6 +150,9 @@ public static partial class GameScene
             s.m_buildPieces = table;
             s.m_useDurability = true;
         });
+
+        Item("ArmorLeatherChest", ItemDrop.ItemData.ItemType.Chest, "$item_chest_leather", 1, 5f, null);
+        Item("BeltStrength", ItemDrop.ItemData.ItemType.Utility, "$item_beltstrength", 1, 1f, null);
 
         foreach (string name in Materials)
             Item(name, ItemDrop.ItemData.ItemType.Material, "$item_" + name.ToLowerInvariant(), 50, name.StartsWith("Trophy") ? 2f : 1f, null);
