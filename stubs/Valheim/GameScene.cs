@@ -1,8 +1,8 @@
 // Stand-in for the game's main scene load (not the real game; a host driving call): Load() builds what the scene holds
 // (ZNet, ZNetScene with the game's own prefabs, ObjectDB, Game, GameCamera, Hud, Menu, Minimap, MessageHud, InventoryGui,
 // EnemyHud, AudioMan, ZoneSystem with flat ground) so their Awake runs. The game's prefabs are assets made once and kept:
-// the player, a Bow, two arrow kinds and their projectile, a knife, the Hammer with its piece table, the Workbench, the
-// materials the plugin's recipes name, a hostile Greyling and a passive Deer. Safe to call again after Host.Reset.
+// the player, a Bow, two arrow kinds and their projectile, a knife, the Hammer with its piece table, the Workbench, a wood
+// chest, the materials the plugin's recipes name, a hostile Greyling and a passive Deer. Safe to call again after Host.Reset.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -137,6 +137,15 @@ public static partial class GameScene
         benchPiece.m_category = Piece.PieceCategory.Crafting;
         workbench.AddComponent<CraftingStation>().m_name = "$piece_workbench";
         s_netPrefabs.Add(workbench);
+
+        GameObject chest = Host.NewPrefab("piece_chest_wood");
+        chest.layer = workbench.layer;
+        chest.AddComponent<ZNetView>().m_persistent = true;
+        chest.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1f, 1f);
+        Container chestBox = chest.AddComponent<Container>();
+        chestBox.m_name = "$piece_chestwood";
+        chestBox.m_width = 5;
+        s_netPrefabs.Add(chest);
 
         GameObject tableGo = Host.NewPrefab("_HammerPieceTable");
         PieceTable table = tableGo.AddComponent<PieceTable>();
