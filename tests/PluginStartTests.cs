@@ -14,6 +14,7 @@ public class PluginStartTests
     [Fact]
     public void StartWritesConfigRegistersSyncPatchesAndItems()
     {
+        int before = Logger.GetHistory().Count;
         Vikings_ArcherPlugin plugin = StartedPlugin.LoadScene();
         Game.instance.SpawnPlayer(Vector3.zero);
         Host.Run(0.5f);
@@ -53,7 +54,10 @@ public class PluginStartTests
             Assert.NotNull(ZNetScene.instance.GetPrefab("RDA_archer_table_01"));
 
             Assert.Empty(Host.Errors);
-            Assert.DoesNotContain(Logger.GetHistory(), line => line.Level <= LogLevel.Warning && line.Level != LogLevel.None);
+            // The start's lines and this test's own: other tests log warnings on purpose.
+            var history = Logger.GetHistory();
+            int started = history.FindIndex(line => line.Data?.ToString() == "Chainloader startup complete") + 1;
+            Assert.DoesNotContain(history.Take(started).Concat(history.Skip(System.Math.Max(before, started))), line => line.Level <= LogLevel.Warning && line.Level != LogLevel.None);
         }
         finally
         {
