@@ -113,9 +113,9 @@ public partial class InventoryGui : MonoBehaviour
             Hide();
             return;
         }
+        m_playerGrid.UpdateInventory(player.GetInventory(), player, m_dragItem);
         UpdateContainer(player);
         UpdateContainerWeight();
-        m_playerGrid.UpdateInventory(player.GetInventory(), player, m_dragItem);
         m_weight.text = Mathf.CeilToInt(player.GetInventory().GetTotalWeight()).ToString();
         UpdateClicks(player);
         if (m_dragGo != null) m_dragGo.transform.position = Input.mousePosition;
