@@ -35,7 +35,7 @@ public class ConfigReloadTests
             string edited = original.Replace("Bow Zoom FOV = 30", "Bow Zoom FOV = 44");
             _reloads = 0;
             var sinceLastWrite = new Stopwatch();
-            for (int i = 0; i < 3; i++) { File.WriteAllText(path, edited); sinceLastWrite.Restart(); Frames(0.2); }
+            for (int i = 0; i < 3; i++) { File.WriteAllText(path, edited); sinceLastWrite.Restart(); Thread.Sleep(100); Host.Step(); }
             Assert.Equal(30f, Vikings_ArcherPlugin.CE_BowZoom_Fov.Value);
             Frames(3, 44f);
             Assert.Equal(44f, Vikings_ArcherPlugin.CE_BowZoom_Fov.Value);
