@@ -5,19 +5,17 @@ using UnityEngine;
 public partial class Container : MonoBehaviour
 {
     public string m_name = "Container";
-    public Sprite m_bkg;
     public int m_width = 3;
     public int m_height = 2;
     public Inventory m_inventory;
     public ZNetView m_nview;
-    public bool m_inUse;
     private bool m_loading;
 
     public void Awake()
     {
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null) m_nview = GetComponentInParent<ZNetView>();
-        m_inventory = new Inventory(m_name, m_bkg, m_width, m_height);
+        m_inventory = new Inventory(m_name, null, m_width, m_height);
         m_inventory.m_onChanged += OnContainerChanged;
         Load();
     }
@@ -33,11 +31,8 @@ public partial class Container : MonoBehaviour
         return true;
     }
 
-    public bool IsInUse() => m_inUse;
-
     public void SetInUse(bool inUse)
     {
-        m_inUse = inUse;
         if (m_nview != null && m_nview.IsValid() && m_nview.IsOwner()) m_nview.GetZDO().Set(ZDOVars.s_inUse, inUse);
     }
 

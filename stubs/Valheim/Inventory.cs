@@ -46,12 +46,6 @@ public partial class Inventory
     private bool HasRoomFor(ItemDrop.ItemData item, int stack) =>
         FreeStackSpace(item) + GetEmptySlots() * item.GetMaxStackSize() >= stack;
 
-    public bool CanAddItem(GameObject prefab, int stack = -1)
-    {
-        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-        return drop != null && CanAddItem(drop.m_itemData, stack);
-    }
-
     public bool CanAddItem(ItemDrop.ItemData item, int stack = -1)
     {
         if (item == null) return false;
@@ -189,22 +183,6 @@ public partial class Inventory
 
     public bool RemoveOneItem(ItemDrop.ItemData item) => RemoveItem(item, 1);
 
-    // amount of the items named so, from the smallest stacks first.
-    public void RemoveItem(string name, int amount, int itemQuality = -1)
-    {
-        var stacks = m_inventory.FindAll(i => i.m_shared.m_name == name && (itemQuality < 0 || i.m_quality == itemQuality));
-        stacks.Sort((a, b) => a.m_stack.CompareTo(b.m_stack));
-        foreach (ItemDrop.ItemData stack in stacks)
-        {
-            if (amount <= 0) break;
-            int take = Mathf.Min(stack.m_stack, amount);
-            stack.m_stack -= take;
-            amount -= take;
-            if (stack.m_stack <= 0) m_inventory.Remove(stack);
-        }
-        Changed();
-    }
-
     public void RemoveAll()
     {
         m_inventory.Clear();
@@ -212,12 +190,6 @@ public partial class Inventory
     }
 
     public bool ContainsItem(ItemDrop.ItemData item) => item != null && m_inventory.Contains(item);
-
-    public bool HaveItem(string name, bool matchWorldLevel = true)
-    {
-        foreach (ItemDrop.ItemData item in m_inventory) if (item.m_shared.m_name == name) return true;
-        return false;
-    }
 
     public int CountItems(string name, int quality = -1)
     {
@@ -244,11 +216,6 @@ public partial class Inventory
     }
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
-
-    public void GetAllItems(string name, List<ItemDrop.ItemData> items)
-    {
-        foreach (ItemDrop.ItemData item in m_inventory) if (item.m_shared.m_name == name) items.Add(item);
-    }
 
     public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.FindAll(i => i.m_equipped);
 

@@ -104,20 +104,6 @@ public partial class ItemDrop : MonoBehaviour
         return m_nview.IsOwner();
     }
 
-    public bool RemoveOne()
-    {
-        if (!CanPickup(false)) return false;
-        if (m_itemData.m_stack <= 1)
-        {
-            if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject);
-            else Destroy(gameObject);
-            return true;
-        }
-        m_itemData.m_stack--;
-        Save();
-        return true;
-    }
-
     public void SetStack(int stack)
     {
         if (m_nview != null && m_nview.IsValid() && !m_nview.IsOwner()) return;
@@ -201,15 +187,9 @@ public partial class ItemDrop : MonoBehaviour
         public float GetWeight() => m_shared.m_weight * m_stack;
         public float GetMaxDurability() => GetMaxDurability(m_quality);
         public float GetMaxDurability(int quality) => m_shared.m_maxDurability + Mathf.Max(0, quality - 1) * m_shared.m_durabilityPerLevel;
-        public float GetArmor(int quality) => m_shared.m_armor + Mathf.Max(0, quality - 1) * m_shared.m_armorPerLevel;
 
         public HitData.DamageTypes GetDamage() => GetDamage(m_quality, m_worldLevel);
-        public HitData.DamageTypes GetDamage(int quality, float worldLevel)
-        {
-            HitData.DamageTypes damage = m_shared.m_damages.Clone();
-            if (quality > 1) damage.Add(m_shared.m_damagesPerLevel, quality - 1);
-            return damage;
-        }
+        public HitData.DamageTypes GetDamage(int quality, float worldLevel) => m_shared.m_damages.Clone();
 
         public Sprite GetIcon()
         {
@@ -233,13 +213,9 @@ public partial class ItemDrop : MonoBehaviour
             if (!string.IsNullOrEmpty(item.m_crafterName)) Line("Crafted by", item.m_crafterName);
             if (s.m_maxStackSize > 1) Line("Stack", stack + "/" + s.m_maxStackSize);
             Line("Weight", (stackOverride >= 0 ? s.m_weight * stack : item.GetWeight()).ToString("0.0", c));
-            if (s.m_maxQuality > 1 && !crafting) Line("Quality", qualityLevel.ToString(c));
             if (s.m_useDurability) Line("Durability", Mathf.CeilToInt(crafting ? item.GetMaxDurability(qualityLevel) : item.m_durability) + "/" + Mathf.CeilToInt(item.GetMaxDurability(qualityLevel)));
             if (item.IsWeapon() || s.m_itemType == ItemType.Ammo || s.m_itemType == ItemType.AmmoNonEquipable)
                 Line("Damage", item.GetDamage(qualityLevel, worldLevel).ToString());
-            if (s.m_blockPower > 0f) Line("Block", s.m_blockPower.ToString("0", c));
-            if (s.m_armor > 0f) Line("Armor", item.GetArmor(qualityLevel).ToString("0", c));
-            if (s.m_movementModifier != 0f) Line("Movement speed", (s.m_movementModifier * 100f).ToString("+0;-0", c) + "%");
             if (s.m_equipStatusEffect != null) Line("Effect", Localization.instance.Localize(s.m_equipStatusEffect.m_name));
             if (!string.IsNullOrEmpty(s.m_setName) && s.m_setSize > 0) Line("Set", s.m_setName + " (" + s.m_setSize + " pieces)");
             return sb.ToString();
@@ -253,10 +229,7 @@ public partial class ItemDrop : MonoBehaviour
             public ItemType m_itemType = ItemType.Misc;
             public Sprite[] m_icons = new Sprite[0];
             public int m_maxStackSize = 1;
-            public int m_maxQuality = 1;
             public float m_weight = 1f;
-            public int m_value;
-            public bool m_teleportable = true;
             public bool m_questItem;
             public PieceTable m_buildPieces;
             public string m_setName = "";
@@ -264,31 +237,21 @@ public partial class ItemDrop : MonoBehaviour
             public StatusEffect m_setStatusEffect;
             public StatusEffect m_equipStatusEffect;
             public StatusEffect m_consumeStatusEffect;
-            public float m_movementModifier;
-            public float m_food;
-            public float m_armor;
-            public float m_armorPerLevel;
             public bool m_useDurability;
             public float m_maxDurability = 100f;
             public float m_durabilityPerLevel = 50f;
-            public bool m_canBeReparied = true;
             public bool m_dodgeable;
             public bool m_blockable;
             public Skills.SkillType m_skillType = Skills.SkillType.Swords;
             public int m_toolTier;
             public HitData.DamageTypes m_damages = new HitData.DamageTypes();
-            public HitData.DamageTypes m_damagesPerLevel = new HitData.DamageTypes();
             public float m_attackForce = 30f;
             public float m_backstabBonus = 4f;
-            public float m_blockPower;
-            public float m_timedBlockBonus = 1.5f;
             public StatusEffect m_attackStatusEffect;
             public float m_attackStatusEffectChance = 1f;
             public string m_ammoType = "";
             public Attack m_attack;
             public Attack m_secondaryAttack;
-            public float m_holdDurationMin;
-            public float m_holdStaminaDrain;
         }
     }
 }

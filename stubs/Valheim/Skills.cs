@@ -1,5 +1,5 @@
 // Stand-in for the game's Skills (not the real game): the skill types and a character's skill levels (0..100). Runs set
-// levels with SetSkillLevel; RaiseSkill gains a level each time the accumulated gain reaches the next level's number.
+// levels with SetSkillLevel.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,18 +19,14 @@ public partial class Skills : MonoBehaviour
     {
         public SkillType m_type;
         public float m_level;
-        public float m_accumulator;
         public Skill(SkillType type) { m_type = type; }
-        public float GetNextLevelRequirement() => Mathf.Floor(m_level) + 1f;
     }
 
     public const float MaxSkillLevel = 100f;
-    public Player m_player;
     public Dictionary<SkillType, Skill> m_skillData = new Dictionary<SkillType, Skill>();
 
     public void Awake()
     {
-        m_player = GetComponent<Player>();
         m_skillData = new Dictionary<SkillType, Skill>();
     }
 
@@ -41,33 +37,12 @@ public partial class Skills : MonoBehaviour
     }
 
     public float GetSkillLevel(SkillType skillType) => m_skillData.TryGetValue(skillType, out Skill skill) ? skill.m_level : 0f;
-    public float GetSkillFactor(SkillType skillType) => Mathf.Clamp01(GetSkillLevel(skillType) / MaxSkillLevel);
 
     public void SetSkillLevel(SkillType skillType, float level)
     {
         if (skillType == SkillType.None) return;
-        if (skillType == SkillType.All)
-        {
-            foreach (SkillType type in (SkillType[])Enum.GetValues(typeof(SkillType)))
-                if (type != SkillType.None && type != SkillType.All) SetSkillLevel(type, level);
-            return;
-        }
         Skill skill = GetSkill(skillType);
         skill.m_level = Mathf.Clamp(level, 0f, MaxSkillLevel);
-        skill.m_accumulator = 0f;
-    }
-
-    public void RaiseSkill(SkillType skillType, float factor = 1f)
-    {
-        if (skillType == SkillType.None || factor <= 0f) return;
-        Skill skill = GetSkill(skillType);
-        if (skill.m_level >= MaxSkillLevel) return;
-        skill.m_accumulator += factor;
-        while (skill.m_level < MaxSkillLevel && skill.m_accumulator >= skill.GetNextLevelRequirement())
-        {
-            skill.m_accumulator -= skill.GetNextLevelRequirement();
-            skill.m_level = Mathf.Min(MaxSkillLevel, Mathf.Floor(skill.m_level) + 1f);
-        }
     }
 
     public void Save(ZPackage pkg)
@@ -77,7 +52,6 @@ public partial class Skills : MonoBehaviour
         {
             pkg.Write((int)skill.m_type);
             pkg.Write(skill.m_level);
-            pkg.Write(skill.m_accumulator);
         }
     }
 
@@ -89,7 +63,6 @@ public partial class Skills : MonoBehaviour
         {
             Skill skill = GetSkill((SkillType)pkg.ReadInt());
             skill.m_level = pkg.ReadSingle();
-            skill.m_accumulator = pkg.ReadSingle();
         }
     }
 }

@@ -1,26 +1,20 @@
 // Stand-in for the game's status effects (not the real game): StatusEffect (a timed effect known by the hash of its
-// asset name), SE_Stats (one carrying stat modifiers) and SEMan (a character's running effects, counted down by Update).
+// asset name), SE_Stats (the stats effect; its tooltip is its localized text) and SEMan (a character's running effects,
+// counted down by Update).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
-using System.Text;
 using UnityEngine;
 
 public partial class StatusEffect : ScriptableObject
 {
     public string m_name = "";
-    public string m_category = "";
     public string m_tooltip = "";
     public Sprite m_icon;
     public float m_ttl;
     public float m_time;
-    public EffectList m_startEffects = new EffectList();
-    public EffectList m_stopEffects = new EffectList();
     public Character m_character;
     public int m_nameHash;
-    public int m_itemLevel;
-    public float m_skillLevel;
 
     public int NameHash()
     {
@@ -32,33 +26,16 @@ public partial class StatusEffect : ScriptableObject
     {
         m_character = character;
         m_time = 0f;
-        if (character != null && m_startEffects != null) m_startEffects.Create(character.transform.position, character.transform.rotation, character.transform);
-    }
-
-    public virtual void SetLevel(int itemLevel, float skillLevel)
-    {
-        m_itemLevel = itemLevel;
-        m_skillLevel = skillLevel;
     }
 
     public virtual void UpdateStatusEffect(float dt) => m_time += dt;
     public virtual bool IsDone() => m_ttl > 0f && m_time >= m_ttl;
     public virtual void ResetTime() => m_time = 0f;
-    public float GetRemaningTime() => m_ttl - m_time;
-    public float GetRemainingTime() => GetRemaningTime();
-
-    public virtual void Stop()
-    {
-        if (m_character != null && m_stopEffects != null) m_stopEffects.Create(m_character.transform.position, m_character.transform.rotation);
-    }
 
     public virtual string GetTooltipString() => m_tooltip ?? "";
 
-    public virtual string GetIconText() => m_ttl > 0f ? Mathf.CeilToInt(Mathf.Max(0f, GetRemaningTime())).ToString(CultureInfo.InvariantCulture) + "s" : "";
-
     public virtual void ModifyAttack(Skills.SkillType skill, ref HitData hitData) { }
     public virtual void ModifyStealth(float baseStealth, ref float stealth) { }
-    public virtual void ModifyNoise(float baseNoise, ref float noise) { }
     public virtual void ModifySkillLevel(Skills.SkillType skill, ref float level) { }
 
     // A copy that keeps the asset's name (and so its name hash) and every field of its own type.
@@ -75,40 +52,8 @@ public partial class StatusEffect : ScriptableObject
 
 public partial class SE_Stats : StatusEffect
 {
-    public float m_stealthModifier;
-    public float m_noiseModifier;
-    public Skills.SkillType m_skillLevel = Skills.SkillType.None;
-    public float m_skillLevelModifier;
-    public Skills.SkillType m_modifyAttackSkill = Skills.SkillType.None;
-    public float m_damageModifier = 1f;
-
-    private static bool Matches(Skills.SkillType wanted, Skills.SkillType skill) =>
-        wanted != Skills.SkillType.None && (wanted == Skills.SkillType.All || wanted == skill);
-
-    public override void ModifyAttack(Skills.SkillType skill, ref HitData hitData)
-    {
-        if (Matches(m_modifyAttackSkill, skill) && m_damageModifier != 1f) hitData.m_damage.Modify(m_damageModifier);
-    }
-    public override void ModifyStealth(float baseStealth, ref float stealth) => stealth += baseStealth * m_stealthModifier;
-    public override void ModifyNoise(float baseNoise, ref float noise) => noise += baseNoise * m_noiseModifier;
-    public override void ModifySkillLevel(Skills.SkillType skill, ref float level) { if (Matches(m_skillLevel, skill)) level += m_skillLevelModifier; }
-
-    private static string Percent(float v) => (v >= 0f ? "+" : "") + (v * 100f).ToString("0", CultureInfo.InvariantCulture) + "%";
-
-    // The effect's own text, then one plain line for each modifier it carries.
-    public override string GetTooltipString()
-    {
-        var sb = new StringBuilder();
-        string own = Localization.instance.Localize(m_tooltip ?? "");
-        if (own.Length > 0) sb.Append(own).Append('\n');
-        if (m_stealthModifier != 0f) sb.Append("Stealth: ").Append(Percent(m_stealthModifier)).Append('\n');
-        if (m_noiseModifier != 0f) sb.Append("Noise: ").Append(Percent(m_noiseModifier)).Append('\n');
-        if (m_skillLevel != Skills.SkillType.None && m_skillLevelModifier != 0f)
-            sb.Append(m_skillLevel).Append(" skill: ").Append(m_skillLevelModifier.ToString("+0;-0", CultureInfo.InvariantCulture)).Append('\n');
-        if (m_modifyAttackSkill != Skills.SkillType.None && m_damageModifier != 1f)
-            sb.Append(m_modifyAttackSkill).Append(" damage: ").Append(Percent(m_damageModifier - 1f)).Append('\n');
-        return sb.ToString().TrimEnd('\n');
-    }
+    // The effect's own text, localized.
+    public override string GetTooltipString() => Localization.instance.Localize(m_tooltip ?? "");
 }
 
 public partial class SEMan
@@ -136,7 +81,6 @@ public partial class SEMan
         StatusEffect copy = statusEffect.Clone();
         m_statusEffects.Add(copy);
         copy.Setup(m_character);
-        copy.SetLevel(itemLevel, skillLevel);
         return copy;
     }
 
@@ -157,9 +101,7 @@ public partial class SEMan
 
     public bool RemoveStatusEffect(StatusEffect se, bool quiet = false)
     {
-        if (se == null || !m_statusEffects.Remove(se)) return false;
-        se.Stop();
-        return true;
+        return se != null && m_statusEffects.Remove(se);
     }
 
     public StatusEffect GetStatusEffect(int nameHash)
@@ -169,7 +111,6 @@ public partial class SEMan
         return null;
     }
 
-    public bool HaveStatusEffect(int nameHash) => GetStatusEffect(nameHash) != null;
     public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 
     public void Update(float dt)
@@ -183,6 +124,5 @@ public partial class SEMan
 
     public void ModifyAttack(Skills.SkillType skill, ref HitData hitData) { foreach (StatusEffect se in m_statusEffects) se.ModifyAttack(skill, ref hitData); }
     public void ModifyStealth(float baseStealth, ref float stealth) { foreach (StatusEffect se in m_statusEffects) se.ModifyStealth(baseStealth, ref stealth); }
-    public void ModifyNoise(float baseNoise, ref float noise) { foreach (StatusEffect se in m_statusEffects) se.ModifyNoise(baseNoise, ref noise); }
     public void ModifySkillLevel(Skills.SkillType skill, ref float level) { foreach (StatusEffect se in m_statusEffects) se.ModifySkillLevel(skill, ref level); }
 }

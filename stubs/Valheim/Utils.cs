@@ -1,12 +1,11 @@
 // Stand-in for the game's utility types (assembly_utils / assembly_valheim; not the real game): Vector2i, the stable
-// string hash extension, and Utils helpers for prefab names, child lookup and distances.
+// string hash extension, and Utils helpers for prefab names and child lookup.
 using System;
 using UnityEngine;
 
 [Serializable]
 public partial struct Vector2i : IEquatable<Vector2i>
 {
-    public static readonly Vector2i zero = new Vector2i(0, 0);
     public int x;
     public int y;
 
@@ -66,12 +65,4 @@ public static partial class Utils
         }
         return null;
     }
-
-    public static float DistanceXZ(Vector3 v0, Vector3 v1)
-    {
-        float dx = v1.x - v0.x, dz = v1.z - v0.z;
-        return Mathf.Sqrt(dx * dx + dz * dz);
-    }
-
-    public static Camera GetMainCamera() => Camera.main;
 }

@@ -3,7 +3,6 @@
 // here, owned by this session unless a run sets another owner.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 [Serializable]
 public partial struct ZDOID : IEquatable<ZDOID>
@@ -14,8 +13,6 @@ public partial struct ZDOID : IEquatable<ZDOID>
 
     public ZDOID(long userID, uint id) { m_userID = userID; m_id = id; }
 
-    public long UserID => m_userID;
-    public uint ID => m_id;
     public bool IsNone() => m_userID == 0L && m_id == 0u;
 
     public static bool operator ==(ZDOID a, ZDOID b) => a.m_userID == b.m_userID && a.m_id == b.m_id;
@@ -28,43 +25,25 @@ public partial struct ZDOID : IEquatable<ZDOID>
 
 public partial class ZDO
 {
-    public enum ObjectType { Default, Prioritized, Solid, Terrain }
-
     public ZDOID m_uid;
-    public bool m_persistent;
-    public bool m_distant;
-    public ObjectType m_type;
     private long m_owner;
-    private int m_prefab;
-    private Vector3 m_position;
-    private Quaternion m_rotation = Quaternion.identity;
     internal bool m_valid = true;
 
     private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
     private readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
     private readonly Dictionary<int, long> m_longs = new Dictionary<int, long>();
     private readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
-    private readonly Dictionary<int, Vector3> m_vecs = new Dictionary<int, Vector3>();
-    private readonly Dictionary<int, Quaternion> m_quats = new Dictionary<int, Quaternion>();
     private readonly Dictionary<int, ZDOID> m_zdoids = new Dictionary<int, ZDOID>();
     private readonly Dictionary<int, byte[]> m_bytes = new Dictionary<int, byte[]>();
 
-    public ZDO(ZDOID uid, Vector3 position) { m_uid = uid; m_position = position; }
+    public ZDO(ZDOID uid) { m_uid = uid; }
 
     public bool IsValid() => m_valid;
-    public bool Persistent => m_persistent;
 
-    public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
     public bool HasOwner() => m_owner != 0L;
     public bool IsOwner() => ZDOMan.instance != null && m_owner == ZDOMan.instance.GetSessionID();
 
-    public int GetPrefab() => m_prefab;
-    public void SetPrefab(int prefab) => m_prefab = prefab;
-    public Vector3 GetPosition() => m_position;
-    public void SetPosition(Vector3 pos) => m_position = pos;
-    public Quaternion GetRotation() => m_rotation;
-    public void SetRotation(Quaternion rot) => m_rotation = rot;
 
     private static void Put<T>(Dictionary<int, T> map, int hash, T value) => map[hash] = value;
     private static T Take<T>(Dictionary<int, T> map, int hash, T defaultValue) => map.TryGetValue(hash, out T v) ? v : defaultValue;
@@ -74,18 +53,12 @@ public partial class ZDO
     public void Set(string name, long value) => Put(m_longs, name.GetStableHashCode(), value);
     public void Set(string name, bool value) => Put(m_ints, name.GetStableHashCode(), value ? 1 : 0);
     public void Set(string name, string value) => Put(m_strings, name.GetStableHashCode(), value ?? "");
-    public void Set(string name, Vector3 value) => Put(m_vecs, name.GetStableHashCode(), value);
-    public void Set(string name, Quaternion value) => Put(m_quats, name.GetStableHashCode(), value);
     public void Set(string name, ZDOID value) => Put(m_zdoids, name.GetStableHashCode(), value);
-    public void Set(string name, byte[] value) => Put(m_bytes, name.GetStableHashCode(), value);
     public void Set(int hash, float value) => Put(m_floats, hash, value);
     public void Set(int hash, int value) => Put(m_ints, hash, value);
     public void Set(int hash, long value) => Put(m_longs, hash, value);
     public void Set(int hash, bool value) => Put(m_ints, hash, value ? 1 : 0);
     public void Set(int hash, string value) => Put(m_strings, hash, value ?? "");
-    public void Set(int hash, Vector3 value) => Put(m_vecs, hash, value);
-    public void Set(int hash, Quaternion value) => Put(m_quats, hash, value);
-    public void Set(int hash, ZDOID value) => Put(m_zdoids, hash, value);
     public void Set(int hash, byte[] value) => Put(m_bytes, hash, value);
 
     public float GetFloat(string name, float defaultValue = 0f) => GetFloat(name.GetStableHashCode(), defaultValue);
@@ -93,17 +66,12 @@ public partial class ZDO
     public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);
     public bool GetBool(string name, bool defaultValue = false) => GetBool(name.GetStableHashCode(), defaultValue);
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => GetVec3(name.GetStableHashCode(), defaultValue);
-    public Quaternion GetQuaternion(string name, Quaternion defaultValue) => GetQuaternion(name.GetStableHashCode(), defaultValue);
     public ZDOID GetZDOID(string name) => GetZDOID(name.GetStableHashCode());
-    public byte[] GetByteArray(string name, byte[] defaultValue = null) => GetByteArray(name.GetStableHashCode(), defaultValue);
     public float GetFloat(int hash, float defaultValue = 0f) => Take(m_floats, hash, defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => Take(m_ints, hash, defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => Take(m_longs, hash, defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => m_ints.TryGetValue(hash, out int v) ? v != 0 : defaultValue;
     public string GetString(int hash, string defaultValue = "") => Take(m_strings, hash, defaultValue);
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) => Take(m_vecs, hash, defaultValue);
-    public Quaternion GetQuaternion(int hash, Quaternion defaultValue) => Take(m_quats, hash, defaultValue);
     public ZDOID GetZDOID(int hash) => Take(m_zdoids, hash, ZDOID.None);
     public byte[] GetByteArray(int hash, byte[] defaultValue = null) => Take(m_bytes, hash, defaultValue);
 }
@@ -123,20 +91,12 @@ public partial class ZDOMan
 
     public long GetSessionID() => m_sessionID;
 
-    public ZDO CreateNewZDO(Vector3 position, int prefabHash)
+    public ZDO CreateNewZDO()
     {
         ZDOID uid;
         do uid = new ZDOID(m_sessionID, m_nextUid++); while (m_objectsByID.ContainsKey(uid));
-        ZDO zdo = CreateNewZDO(uid, position, prefabHash);
+        ZDO zdo = new ZDO(uid);
         zdo.SetOwner(m_sessionID);
-        return zdo;
-    }
-
-    // A ZDO under a given id, as one arriving from another peer: no owner until SetOwner.
-    public ZDO CreateNewZDO(ZDOID uid, Vector3 position, int prefabHash = 0)
-    {
-        ZDO zdo = new ZDO(uid, position);
-        zdo.SetPrefab(prefabHash);
         m_objectsByID[uid] = zdo;
         return zdo;
     }
@@ -149,9 +109,6 @@ public partial class ZDOMan
         zdo.m_valid = false;
         m_objectsByID.Remove(zdo.m_uid);
     }
-
-    // No other peer is connected, so there is no one to send it to.
-    public void ForceSendZDO(ZDOID id) { }
 }
 
 public static partial class ZDOVars
@@ -168,6 +125,4 @@ public static partial class ZDOVars
     public static readonly int s_customData = "customData".GetStableHashCode();
     public static readonly int s_worldLevel = "worldLevel".GetStableHashCode();
     public static readonly int s_pickedUp = "pickedUp".GetStableHashCode();
-    public static readonly int s_spawnTime = "spawntime".GetStableHashCode();
-    public static readonly int s_scale = "scale".GetStableHashCode();
 }

@@ -11,7 +11,6 @@ public partial class ZNet : MonoBehaviour
     private static double s_worldTime = StartTime;
     private static readonly System.Random s_random = new System.Random();
 
-    public bool m_isServer = true;
     private double m_netTimeBase;
     private float m_timeBase;
     private ZDOMan m_zdoMan;
@@ -25,7 +24,7 @@ public partial class ZNet : MonoBehaviour
         m_netTimeBase = s_worldTime;
         m_timeBase = Time.time;
         if (ZDOMan.instance == null) m_zdoMan = new ZDOMan(s_random.Next(1, int.MaxValue) * 16L + 1);
-        if (ZRoutedRpc.instance == null) m_routedRpc = new ZRoutedRpc(m_isServer);
+        if (ZRoutedRpc.instance == null) m_routedRpc = new ZRoutedRpc();
     }
 
     public void OnDestroy()
@@ -37,16 +36,8 @@ public partial class ZNet : MonoBehaviour
         if (m_routedRpc != null && ZRoutedRpc.instance == m_routedRpc) ZRoutedRpc.instance = null;
     }
 
-    public bool IsServer() => m_isServer;
-    public bool IsDedicated() => false;
     public long GetUID() => ZDOMan.instance != null ? ZDOMan.instance.GetSessionID() : 0L;
 
     public double GetTimeSeconds() => m_netTimeBase + (Time.time - m_timeBase);
     public DateTime GetTime() => new DateTime((long)(GetTimeSeconds() * TimeSpan.TicksPerSecond));
-
-    public void SetNetTime(double time)
-    {
-        m_netTimeBase = time;
-        m_timeBase = Time.time;
-    }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the game's ZNetScene (not the real game): the network prefab register (by name hash, built on Awake from
-// m_prefabs and m_nonNetViewPrefabs) and the map from ZDOs to the scene objects that show them.
+// m_prefabs) and the map from ZDOs to the scene objects that show them.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,7 +7,6 @@ public partial class ZNetScene : MonoBehaviour
 {
     private static ZNetScene m_instance;
     public List<GameObject> m_prefabs = new List<GameObject>();
-    public List<GameObject> m_nonNetViewPrefabs = new List<GameObject>();
     public Dictionary<int, GameObject> m_namedPrefabs = new Dictionary<int, GameObject>();
     public Dictionary<ZDO, ZNetView> m_instances = new Dictionary<ZDO, ZNetView>();
 
@@ -19,7 +18,6 @@ public partial class ZNetScene : MonoBehaviour
         m_namedPrefabs = new Dictionary<int, GameObject>();
         m_instances = new Dictionary<ZDO, ZNetView>();
         foreach (GameObject prefab in m_prefabs) AddNamed(prefab);
-        foreach (GameObject prefab in m_nonNetViewPrefabs) AddNamed(prefab);
         foreach (ZNetView view in FindObjectsOfType<ZNetView>())
             if (view.GetZDO() != null) m_instances[view.GetZDO()] = view;
     }
@@ -36,23 +34,12 @@ public partial class ZNetScene : MonoBehaviour
 
     public GameObject GetPrefab(string name) => GetPrefab(name.GetStableHashCode());
     public GameObject GetPrefab(int hash) => m_namedPrefabs.TryGetValue(hash, out GameObject prefab) && prefab != null ? prefab : null;
-    public int GetPrefabHash(GameObject go) => Utils.GetPrefabName(go).GetStableHashCode();
 
     public void AddInstance(ZDO zdo, ZNetView nview) { if (zdo != null) m_instances[zdo] = nview; }
     public void RemoveInstance(ZDO zdo, ZNetView nview) { if (zdo != null && m_instances.TryGetValue(zdo, out ZNetView v) && ReferenceEquals(v, nview)) m_instances.Remove(zdo); }
 
     public GameObject FindInstance(ZDO zdo) => zdo != null && m_instances.TryGetValue(zdo, out ZNetView v) && v != null ? v.gameObject : null;
     public GameObject FindInstance(ZDOID id) => ZDOMan.instance != null ? FindInstance(ZDOMan.instance.GetZDO(id)) : null;
-
-    // Builds the scene object for a ZDO that has none yet (an object arriving from another peer, or a loaded one).
-    public GameObject CreateObject(ZDO zdo)
-    {
-        GameObject prefab = zdo != null ? GetPrefab(zdo.GetPrefab()) : null;
-        if (prefab == null) return null;
-        ZNetView.m_initZDO = zdo;
-        try { return Instantiate(prefab, zdo.GetPosition(), zdo.GetRotation()); }
-        finally { ZNetView.m_initZDO = null; }
-    }
 
     // The owner destroys the ZDO with its object; anyone else only drops its local copy.
     public void Destroy(GameObject go)
@@ -68,6 +55,4 @@ public partial class ZNetScene : MonoBehaviour
         }
         Object.Destroy(go);
     }
-
-    public bool IsAreaReady(Vector3 point) => true;
 }

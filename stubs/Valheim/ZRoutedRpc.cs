@@ -9,29 +9,17 @@ public partial class ZRoutedRpc
 {
     public const long Everybody = 0L;
     public static ZRoutedRpc instance;
-    public bool m_server;
     private readonly Dictionary<int, Action<long, object[]>> m_functions = new Dictionary<int, Action<long, object[]>>();
 
-    public ZRoutedRpc(bool server)
+    public ZRoutedRpc()
     {
-        m_server = server;
         instance = this;
     }
 
-    public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = (s, p) => f(s);
-    public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = (s, p) => f(s, RpcArgs.Get<T>(p, 0));
-    public void Register<T, U>(string name, Action<long, T, U> f) =>
-        m_functions[name.GetStableHashCode()] = (s, p) => f(s, RpcArgs.Get<T>(p, 0), RpcArgs.Get<U>(p, 1));
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) =>
         m_functions[name.GetStableHashCode()] = (s, p) => f(s, RpcArgs.Get<T>(p, 0), RpcArgs.Get<U>(p, 1), RpcArgs.Get<V>(p, 2));
-    public void Register<T, U, V, B>(string name, Action<long, T, U, V, B> f) =>
-        m_functions[name.GetStableHashCode()] = (s, p) => f(s, RpcArgs.Get<T>(p, 0), RpcArgs.Get<U>(p, 1), RpcArgs.Get<V>(p, 2), RpcArgs.Get<B>(p, 3));
-    public void Unregister(string name) => m_functions.Remove(name.GetStableHashCode());
 
     public static long GetLocalID() => ZNet.instance != null ? ZNet.instance.GetUID() : ZDOMan.instance != null ? ZDOMan.instance.GetSessionID() : 0L;
-
-    // To the server, which is this machine.
-    public void InvokeRoutedRPC(string methodName, params object[] parameters) => InvokeRoutedRPC(GetLocalID(), methodName, parameters);
 
     public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters) =>
         InvokeRoutedRPC(targetPeerID, ZDOID.None, methodName, parameters);
