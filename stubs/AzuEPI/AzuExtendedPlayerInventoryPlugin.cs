@@ -46,8 +46,6 @@ namespace AzuExtendedPlayerInventory
     {
         public string Name;
         public Func<Player, ItemDrop.ItemData> GetItem;
-        public Func<ItemDrop.ItemData, bool> IsValid;
-        public int Index;
     }
 
     public static class API
@@ -60,7 +58,7 @@ namespace AzuExtendedPlayerInventory
         {
             if (!IsLoaded() || string.IsNullOrEmpty(slotName) || getItem == null || isValid == null) return false;
             if (Slots.Any(slot => slot.Name == slotName)) return false;
-            var info = new SlotInfo { Name = slotName, GetItem = getItem, IsValid = isValid, Index = index };
+            var info = new SlotInfo { Name = slotName, GetItem = getItem };
             if (index < 0 || index >= Slots.Count) Slots.Add(info);
             else Slots.Insert(index, info);
             return true;

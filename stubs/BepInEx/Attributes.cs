@@ -26,17 +26,11 @@ namespace BepInEx
 
         public string DependencyGUID { get; }
         public DependencyFlags Flags { get; }
-        public Version MinimumVersion { get; } = new Version(0, 0);
 
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
             this.DependencyGUID = DependencyGUID;
             this.Flags = Flags;
-        }
-
-        public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) : this(DependencyGUID)
-        {
-            MinimumVersion = Version.TryParse(MinimumDependencyVersion, out var v) ? v : new Version(0, 0);
         }
     }
 
@@ -45,12 +39,5 @@ namespace BepInEx
     {
         public string IncompatibilityGUID { get; }
         public BepInIncompatibility(string IncompatibilityGUID) => this.IncompatibilityGUID = IncompatibilityGUID;
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInProcess : Attribute
-    {
-        public string ProcessName { get; }
-        public BepInProcess(string ProcessName) => this.ProcessName = ProcessName;
     }
 }

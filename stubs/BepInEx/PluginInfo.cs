@@ -8,12 +8,9 @@ namespace BepInEx
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; set; }
-        public IEnumerable<BepInProcess> Processes { get; set; } = Array.Empty<BepInProcess>();
         public IEnumerable<BepInDependency> Dependencies { get; set; } = Array.Empty<BepInDependency>();
         public IEnumerable<BepInIncompatibility> Incompatibilities { get; set; } = Array.Empty<BepInIncompatibility>();
-        public string Location { get; set; }
         public BaseUnityPlugin Instance { get; set; }
-        public string TypeName { get; set; }
         public Type Type { get; set; }
 
         public static PluginInfo FromType(Type type)
@@ -22,8 +19,7 @@ namespace BepInEx
             if (meta == null) return null;
             return new PluginInfo
             {
-                Metadata = meta, Type = type, TypeName = type.FullName, Location = type.Assembly.Location,
-                Processes = type.GetCustomAttributes(typeof(BepInProcess), true).Cast<BepInProcess>().ToArray(),
+                Metadata = meta, Type = type,
                 Dependencies = type.GetCustomAttributes(typeof(BepInDependency), true).Cast<BepInDependency>().ToArray(),
                 Incompatibilities = type.GetCustomAttributes(typeof(BepInIncompatibility), true).Cast<BepInIncompatibility>().ToArray(),
             };

@@ -21,8 +21,6 @@ namespace BepInEx
 
         private void Update() => MainThread = Thread.CurrentThread;
 
-        public void StartSyncInvoke(Action action) => Host.RunOnMainThread(action);
-
         public sealed class MainThreadInvoker : ISynchronizeInvoke
         {
             public bool InvokeRequired => ThreadingHelper.InvokeRequired;

@@ -1,7 +1,6 @@
 // Stand-in for BepInEx's Chainloader (not the real loader): loads given plugin types as it would load plugin DLLs.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BepInEx.Logging;
 using UnityEngine;
@@ -12,10 +11,7 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
-        public static List<BaseUnityPlugin> Plugins { get; } = new List<BaseUnityPlugin>();
-        public static List<string> DependencyErrors { get; } = new List<string>();
         public static GameObject ManagerObject { get; private set; }
-        public static event Action<PluginInfo> PluginLoaded;
         private static ManualLogSource Log => BepInEx.Logging.Logger.LoaderSource;
 
         public static void Start(params Type[] plugins)
@@ -29,19 +25,12 @@ namespace BepInEx.Bootstrap
 
             var candidates = new Dictionary<string, PluginInfo>();
             var order = new List<string>();
-            foreach (var type in plugins ?? Type.EmptyTypes)
+            foreach (var type in plugins)
             {
-                if (type == null) continue;
-                if (!typeof(BaseUnityPlugin).IsAssignableFrom(type) || type.IsAbstract) { Log.LogWarning($"Skipping type {type.FullName}: not a loadable BaseUnityPlugin"); continue; }
                 var info = PluginInfo.FromType(type);
                 if (info == null) { Log.LogWarning($"Skipping type {type.FullName}: no BepInPlugin attribute"); continue; }
                 string guid = info.Metadata.GUID;
-                if (PluginInfos.TryGetValue(guid, out var loaded))
-                {
-                    if (loaded.Type != type) Log.LogWarning($"Skipping [{info}]: a plugin with GUID {guid} is already loaded ({loaded.TypeName})");
-                    continue;
-                }
-                if (candidates.ContainsKey(guid)) { if (candidates[guid].Type != type) Log.LogWarning($"Skipping [{info}]: duplicate GUID {guid}"); continue; }
+                if (PluginInfos.ContainsKey(guid) || candidates.ContainsKey(guid)) { Log.LogWarning($"Skipping [{info}]: a plugin with GUID {guid} is already loaded"); continue; }
                 candidates[guid] = info;
                 order.Add(guid);
             }
@@ -52,27 +41,16 @@ namespace BepInEx.Bootstrap
                 var info = candidates[guid];
                 var incompatible = info.Incompatibilities.Select(i => i.IncompatibilityGUID)
                     .Where(g => PluginInfos.ContainsKey(g) || candidates.ContainsKey(g)).ToList();
-                if (incompatible.Count > 0) { Fail($"Could not load [{info}] because it is incompatible with: {string.Join(", ", incompatible)}"); continue; }
+                if (incompatible.Count > 0) { Log.LogWarning($"Could not load [{info}] because it is incompatible with: {string.Join(", ", incompatible)}"); continue; }
 
                 var missing = info.Dependencies
                     .Where(d => (d.Flags & BepInDependency.DependencyFlags.HardDependency) != 0)
-                    .Where(d => !PluginInfos.TryGetValue(d.DependencyGUID, out var dep) || dep.Metadata.Version < d.MinimumVersion)
-                    .Select(d => d.MinimumVersion > new Version(0, 0) ? $"{d.DependencyGUID} v{d.MinimumVersion} or newer" : d.DependencyGUID).ToList();
-                if (missing.Count > 0) { Fail($"Could not load [{info}] because it has missing dependencies: {string.Join(", ", missing)}"); continue; }
-
-                var processes = info.Processes.Select(p => Path.GetFileNameWithoutExtension(p.ProcessName)).ToList();
-                if (processes.Count > 0 && !processes.Contains(Path.GetFileNameWithoutExtension(Paths.ProcessName), StringComparer.OrdinalIgnoreCase))
-                { Fail($"Skipping [{info}] because it is not meant for the process {Paths.ProcessName}"); continue; }
+                    .Select(d => d.DependencyGUID).Where(g => !PluginInfos.ContainsKey(g)).ToList();
+                if (missing.Count > 0) { Log.LogWarning($"Could not load [{info}] because it has missing dependencies: {string.Join(", ", missing)}"); continue; }
 
                 Log.LogInfo($"Loading [{info}]");
                 PluginInfos[guid] = info;
-                try
-                {
-                    var plugin = (BaseUnityPlugin)ManagerObject.AddComponent(info.Type);
-                    info.Instance = plugin;
-                    Plugins.Add(plugin);
-                    PluginLoaded?.Invoke(info);
-                }
+                try { ManagerObject.AddComponent(info.Type); }
                 catch (Exception e)
                 {
                     PluginInfos.Remove(guid);
@@ -80,12 +58,6 @@ namespace BepInEx.Bootstrap
                 }
             }
             Log.LogMessage("Chainloader startup complete");
-        }
-
-        private static void Fail(string message)
-        {
-            DependencyErrors.Add(message);
-            Log.LogWarning(message);
         }
 
         private static List<string> Sort(Dictionary<string, PluginInfo> candidates, List<string> order)

@@ -1,6 +1,5 @@
 // Stand-in for BepInEx's ConfigFile (not the real loader): binds typed settings and reads/writes a real .cfg text file.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,68 +7,33 @@ using System.Text;
 
 namespace BepInEx.Configuration
 {
-    public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntryBase>>
+    public class ConfigFile
     {
         private readonly object _ioLock = new object();
         private bool _reloading;
 
         public Dictionary<ConfigDefinition, ConfigEntryBase> Entries { get; } = new Dictionary<ConfigDefinition, ConfigEntryBase>();
+        // Values read from the file for settings not bound yet; a later Bind takes its value from here, and Save keeps them.
         public Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new Dictionary<ConfigDefinition, string>();
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public bool GenerateSettingDescriptions { get; set; } = true;
         public BepInPlugin OwnerMetadata { get; }
 
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
         public event EventHandler ConfigReloaded;
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
-            if (configPath == null) throw new ArgumentNullException(nameof(configPath));
             ConfigFilePath = Path.GetFullPath(configPath);
             OwnerMetadata = ownerMetadata;
             if (File.Exists(ConfigFilePath)) Reload();
             else if (saveOnInit) Save();
         }
 
-        public int Count { get { lock (_ioLock) return Entries.Count; } }
-        public ICollection<ConfigDefinition> Keys { get { lock (_ioLock) return Entries.Keys.ToList(); } }
-        public ConfigEntryBase this[ConfigDefinition key] { get { lock (_ioLock) return Entries[key]; } }
-        public ConfigEntryBase this[string section, string key] => this[new ConfigDefinition(section, key)];
-        public bool ContainsKey(ConfigDefinition key) { lock (_ioLock) return Entries.ContainsKey(key); }
-        public bool Remove(ConfigDefinition key) { lock (_ioLock) return Entries.Remove(key); }
-        public void Clear() { lock (_ioLock) Entries.Clear(); }
-        public ConfigEntryBase[] GetConfigEntries() { lock (_ioLock) return Entries.Values.ToArray(); }
+        public ConfigEntryBase this[string section, string key] { get { lock (_ioLock) return Entries[new ConfigDefinition(section, key)]; } }
 
-        public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator()
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
-            lock (_ioLock) return Entries.ToList().GetEnumerator();
-        }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
-        {
-            lock (_ioLock)
-            {
-                entry = Entries.TryGetValue(configDefinition, out var e) ? e as ConfigEntry<T> : null;
-                return entry != null;
-            }
-        }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) => TryGetEntry(new ConfigDefinition(section, key), out entry);
-
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
-
-        public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
-        {
-            if (!TomlTypeConverter.CanConvert(typeof(T)))
-                throw new ArgumentException($"Type {typeof(T)} is not supported by the config system. Supported types: {string.Join(", ", TomlTypeConverter.GetSupportedTypes().Select(t => t.Name))}");
+            var configDefinition = new ConfigDefinition(section, key);
             lock (_ioLock)
             {
                 if (Entries.TryGetValue(configDefinition, out var existing))
@@ -139,7 +103,7 @@ namespace BepInEx.Configuration
                         w.WriteLine();
                         foreach (var (def, entry, text) in group)
                         {
-                            if (entry != null && GenerateSettingDescriptions) entry.WriteDescription(w);
+                            if (entry != null) entry.WriteDescription(w);
                             w.WriteLine($"{def.Key} = {text}");
                             w.WriteLine();
                         }
@@ -148,17 +112,12 @@ namespace BepInEx.Configuration
             }
         }
 
-        public void OnSettingChanged(object sender, ConfigEntryBase changedEntryBase)
+        // A changed value is saved unless saving on set is off or the change comes from Reload.
+        public void OnSettingChanged(ConfigEntryBase changedEntryBase)
         {
-            if (changedEntryBase == null) throw new ArgumentNullException(nameof(changedEntryBase));
-            bool save;
             lock (_ioLock)
-            {
-                if (!Entries.TryGetValue(changedEntryBase.Definition, out var registered) || registered != changedEntryBase) return;
-                save = SaveOnConfigSet && !_reloading;
-            }
-            SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedEntryBase));
-            if (save) Save();
+                if (!Entries.TryGetValue(changedEntryBase.Definition, out var registered) || registered != changedEntryBase || !SaveOnConfigSet || _reloading) return;
+            Save();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for BepInEx's KeyboardShortcut (not the real loader): a main key plus held modifiers, read from UnityEngine.Input; text form "E + LeftAlt".
+// Stand-in for BepInEx's KeyboardShortcut (not the real loader): a main key plus modifiers; text form "E + LeftAlt".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,11 +23,6 @@ namespace BepInEx.Configuration
         public KeyCode MainKey => AllKeys[0];
         public IEnumerable<KeyCode> Modifiers => AllKeys.Skip(1);
 
-        public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld();
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld();
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld();
-        private bool ModifiersHeld() => Modifiers.All(Input.GetKey);
-
         public string Serialize() => string.Join(" + ", AllKeys.Select(k => k.ToString()));
 
         public static KeyboardShortcut Deserialize(string str)
@@ -47,7 +42,5 @@ namespace BepInEx.Configuration
         public bool Equals(KeyboardShortcut other) => MainKey == other.MainKey && new HashSet<KeyCode>(Modifiers).SetEquals(other.Modifiers);
         public override bool Equals(object obj) => obj is KeyboardShortcut k && Equals(k);
         public override int GetHashCode() => Modifiers.Aggregate((int)MainKey * 397, (h, k) => h ^ (int)k);
-        public static bool operator ==(KeyboardShortcut a, KeyboardShortcut b) => a.Equals(b);
-        public static bool operator !=(KeyboardShortcut a, KeyboardShortcut b) => !a.Equals(b);
     }
 }

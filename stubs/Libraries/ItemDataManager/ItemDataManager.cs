@@ -16,31 +16,22 @@ namespace ItemDataManager
     public abstract class ItemData
     {
         [ThreadStatic] private static ItemDrop.ItemData constructingItem;
-        [ThreadStatic] private static ItemInfo constructingInfo;
 
         public ItemDrop.ItemData Item { get; }
-        public ItemInfo Info { get; }
         public string CustomDataKey => GetType().FullName;
 
-        // Item and Info are set before the derived constructor body runs, so a subclass may read them there.
+        // Item is set before the derived constructor body runs, so a subclass may read it there.
         protected ItemData()
         {
             Item = constructingItem;
-            Info = constructingInfo;
         }
 
         internal static ItemData Create(Type type, ItemInfo info)
         {
             ItemDrop.ItemData previousItem = constructingItem;
-            ItemInfo previousInfo = constructingInfo;
             constructingItem = info.ItemData;
-            constructingInfo = info;
             try { return (ItemData)Activator.CreateInstance(type, true); }
-            finally
-            {
-                constructingItem = previousItem;
-                constructingInfo = previousInfo;
-            }
+            finally { constructingItem = previousItem; }
         }
 
         public bool HasValue => Item.m_customData != null && Item.m_customData.ContainsKey(CustomDataKey);
@@ -61,7 +52,6 @@ namespace ItemDataManager
         // The item carries a saved value.
         public virtual void Load() { }
         public virtual void Save() { }
-        public virtual void Unload() { }
     }
 
     public sealed class ItemInfo : IEnumerable<ItemData>
@@ -81,21 +71,7 @@ namespace ItemDataManager
             return added;
         }
 
-        public T Get<T>() where T : class
-        {
-            if (data.TryGetValue(typeof(T), out ItemData exact)) return exact as T;
-            return data.Values.OfType<T>().FirstOrDefault();
-        }
-
-        public bool Remove<T>() where T : ItemData
-        {
-            if (!data.TryGetValue(typeof(T), out ItemData removed)) return false;
-            data.Remove(typeof(T));
-            ItemExtensions.UnregisterForKind(ItemData, typeof(T));
-            removed.Unload();
-            removed.Value = null;
-            return true;
-        }
+        public T Get<T>() where T : class => data.TryGetValue(typeof(T), out ItemData exact) ? exact as T : null;
 
         public void Save()
         {
@@ -176,14 +152,6 @@ namespace ItemDataManager
                 List<Type> shared = typesByShared.GetOrCreateValue(item.m_shared);
                 if (!shared.Contains(type)) shared.Add(type);
             }
-        }
-
-        internal static void UnregisterForKind(ItemDrop.ItemData item, Type type)
-        {
-            if (!IsTemplate(item)) return;
-            string prefab = PrefabName(item);
-            if (prefab != null && typesByPrefab.TryGetValue(prefab, out List<Type> list)) list.Remove(type);
-            if (item.m_shared != null && typesByShared.TryGetValue(item.m_shared, out List<Type> shared)) shared.Remove(type);
         }
 
         // The types an item carries: those added to its prefab's item data, and any known type it holds a saved value for.

@@ -9,35 +9,26 @@ using System.Reflection;
 using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace ItemManager
 {
-    public enum CraftingTable
-    {
-        Disabled, Inventory, Workbench, Cauldron, Forge, ArtisanTable, StoneCutter, MageTable, BlackForge,
-        FoodPreparationTable, MeadKetill, Custom
-    }
-
     public class Requirement
     {
         public string itemName = "";
         public int amount = 1;
-        public int quality;
     }
 
     public class RequiredResourceList
     {
         public readonly List<Requirement> Requirements = new List<Requirement>();
-        public bool Free;
 
-        public void Add(string itemName, int amount, int quality = 0) =>
-            Requirements.Add(new Requirement { itemName = itemName, amount = amount, quality = quality });
+        public void Add(string itemName, int amount) =>
+            Requirements.Add(new Requirement { itemName = itemName, amount = amount });
     }
 
+    // A crafting station named by its prefab.
     public class CraftingStationConfig
     {
-        public CraftingTable Table = CraftingTable.Disabled;
         public int level = 1;
         public string custom;
     }
@@ -46,11 +37,8 @@ namespace ItemManager
     {
         public readonly List<CraftingStationConfig> Stations = new List<CraftingStationConfig>();
 
-        public void Add(CraftingTable table, int level) =>
-            Stations.Add(new CraftingStationConfig { Table = table, level = level });
-
         public void Add(string customTable, int level) =>
-            Stations.Add(new CraftingStationConfig { Table = CraftingTable.Custom, level = level, custom = customTable });
+            Stations.Add(new CraftingStationConfig { level = level, custom = customTable });
     }
 
     public class Item
@@ -89,22 +77,6 @@ namespace ItemManager
             registeredItems.Add(this);
         }
 
-        // Station prefab names of the game's own crafting tables.
-        internal static string StationPrefabName(CraftingStationConfig station) => station.Table switch
-        {
-            CraftingTable.Workbench => "piece_workbench",
-            CraftingTable.Cauldron => "piece_cauldron",
-            CraftingTable.Forge => "forge",
-            CraftingTable.ArtisanTable => "piece_artisanstation",
-            CraftingTable.StoneCutter => "piece_stonecutter",
-            CraftingTable.MageTable => "piece_magetable",
-            CraftingTable.BlackForge => "blackforge",
-            CraftingTable.FoodPreparationTable => "piece_preptable",
-            CraftingTable.MeadKetill => "piece_MeadCauldron",
-            CraftingTable.Custom => station.custom,
-            _ => null
-        };
-
         internal static CraftingStation FindStation(string prefabName)
         {
             if (string.IsNullOrEmpty(prefabName)) return null;
@@ -142,8 +114,8 @@ namespace ItemManager
                     else resource.m_amount += requirement.amount;
                 }
             }
-            if (!RequiredItems.Free) Collect(RequiredItems, false);
-            if (!RequiredUpgradeItems.Free) Collect(RequiredUpgradeItems, true);
+            Collect(RequiredItems, false);
+            Collect(RequiredUpgradeItems, true);
             return order.Select(name => byName[name]).ToArray();
         }
 
@@ -160,15 +132,9 @@ namespace ItemManager
             int index = 0;
             foreach (CraftingStationConfig station in Crafting.Stations)
             {
-                if (station.Table == CraftingTable.Disabled) continue;
-                CraftingStation craftingStation = null;
-                if (station.Table != CraftingTable.Inventory)
-                {
-                    string stationName = StationPrefabName(station);
-                    craftingStation = FindStation(stationName);
-                    if (craftingStation == null)
-                        Warn($"The crafting station '{stationName}' for item '{Prefab.name}' was not found.");
-                }
+                CraftingStation craftingStation = FindStation(station.custom);
+                if (craftingStation == null)
+                    Warn($"The crafting station '{station.custom}' for item '{Prefab.name}' was not found.");
 
                 Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
                 recipe.name = "Recipe_" + Prefab.name + (index > 0 ? "_" + index : "");
@@ -215,8 +181,6 @@ namespace ItemManager
         private static readonly List<GameObject> prefabs = new List<GameObject>();
         private static readonly List<AssetBundle> loadedBundles = new List<AssetBundle>();
         private static bool patched;
-
-        public static IReadOnlyList<GameObject> RegisteredPrefabs => prefabs;
 
         // Loads "<folder>.<file>" embedded in the plugin's assembly once and keeps it.
         public static AssetBundle RegisterAssetBundle(string assetBundleFileName, string folderName = "assets")
@@ -285,8 +249,6 @@ namespace ItemManager
             harmony.Patch(AccessTools.DeclaredMethod(typeof(ZNetScene), "Awake"), postfix: first);
             var objectDb = new HarmonyMethod(typeof(PrefabManager), nameof(Patch_ObjectDBInit)) { priority = Priority.First };
             harmony.Patch(AccessTools.DeclaredMethod(typeof(ObjectDB), "Awake"), postfix: objectDb);
-            MethodInfo copyOther = AccessTools.DeclaredMethod(typeof(ObjectDB), "CopyOtherDB");
-            if (copyOther != null) harmony.Patch(copyOther, postfix: objectDb);
         }
 
         private static void Patch_ZNetSceneAwake(ZNetScene __instance)

@@ -14,8 +14,6 @@ namespace LocalizationManager
         private static readonly Dictionary<string, string> words = new Dictionary<string, string>();
         private static bool subscribed;
 
-        public static IReadOnlyDictionary<string, string> Words => words;
-
         public static void Load()
         {
             words.Clear();

@@ -1,6 +1,6 @@
 // Stand-in for PieceManager's MaterialReplacer (not the real library): when the game's scene loads, objects registered
 // for a shader swap get the game's shader of that kind on their materials, and objects registered for a material swap
-// get the game's material wherever theirs is a named placeholder ("_REPLACE_<name>", or "JVLmock_<name>" for mocks).
+// get the game's material wherever theirs is a named placeholder ("_REPLACE_<name>").
 #nullable disable
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ namespace PieceManager
         public enum ShaderType { PieceShader, VegetationShader, RockShader, RugShader, GrassShader, CustomCreature, UseUnityShader }
 
         private static readonly Dictionary<GameObject, ShaderType> shaderSwaps = new Dictionary<GameObject, ShaderType>();
-        private static readonly Dictionary<GameObject, bool> materialSwaps = new Dictionary<GameObject, bool>();
+        private static readonly HashSet<GameObject> materialSwaps = new HashSet<GameObject>();
         private static bool patched;
 
         public static void RegisterGameObjectForShaderSwap(GameObject go, ShaderType type)
@@ -24,10 +24,10 @@ namespace PieceManager
             if (go != null) shaderSwaps[go] = type;
         }
 
-        public static void RegisterGameObjectForMatSwap(GameObject go, bool isJotunnMock = false)
+        public static void RegisterGameObjectForMatSwap(GameObject go)
         {
             EnsurePatched();
-            if (go != null) materialSwaps[go] = isJotunnMock;
+            if (go != null) materialSwaps.Add(go);
         }
 
         private static void EnsurePatched()
@@ -38,25 +38,14 @@ namespace PieceManager
                 postfix: new HarmonyMethod(typeof(MaterialReplacer), nameof(ApplySwaps)));
         }
 
-        private static string ShaderName(ShaderType type, Material material) => type switch
-        {
-            ShaderType.PieceShader => "Custom/Piece",
-            ShaderType.VegetationShader => "Custom/Vegetation",
-            ShaderType.RockShader => "Custom/StaticRock",
-            ShaderType.RugShader => "Custom/Rug",
-            ShaderType.GrassShader => "Custom/Grass",
-            ShaderType.CustomCreature => "Custom/Creature",
-            _ => material.shader != null ? material.shader.name : null
-        };
-
         internal static void ApplySwaps()
         {
             Dictionary<string, Material> gameMaterials = null;
-            foreach (KeyValuePair<GameObject, bool> entry in materialSwaps.ToList())
+            const string prefix = "_REPLACE_";
+            foreach (GameObject go in materialSwaps.ToList())
             {
-                if (entry.Key == null) continue;
-                string prefix = entry.Value ? "JVLmock_" : "_REPLACE_";
-                foreach (Renderer renderer in entry.Key.GetComponentsInChildren<Renderer>(true))
+                if (go == null) continue;
+                foreach (Renderer renderer in go.GetComponentsInChildren<Renderer>(true))
                 {
                     Material[] materials = renderer.sharedMaterials;
                     if (materials == null) continue;
@@ -84,8 +73,9 @@ namespace PieceManager
                 {
                     foreach (Material material in renderer.sharedMaterials ?? Array.Empty<Material>())
                     {
-                        if (material == null) continue;
-                        string name = ShaderName(entry.Value, material);
+                        // The plugin asks for UseUnityShader only: the game's shader of the material's own shader name.
+                        if (material == null || entry.Value != ShaderType.UseUnityShader) continue;
+                        string name = material.shader != null ? material.shader.name : null;
                         Shader shader = string.IsNullOrEmpty(name) ? null : Shader.Find(name);
                         if (shader != null) material.shader = shader;
                     }

@@ -19,11 +19,6 @@ namespace PieceManager
         MeadKetill, Custom
     }
 
-    public enum BuildPieceCategory
-    {
-        Misc = 0, Crafting = 1, BuildingWorkbench = 2, BuildingStonecutter = 3, Furniture = 4, All = 100, Custom
-    }
-
     public class Requirement
     {
         public string itemName = "";
@@ -42,53 +37,23 @@ namespace PieceManager
     public class CraftingStationList
     {
         public CraftingTable Table = CraftingTable.None;
-        public string custom;
 
         public void Set(CraftingTable table) => Table = table;
-        public void Set(string customStation)
-        {
-            Table = CraftingTable.Custom;
-            custom = customStation;
-        }
 
-        internal string PrefabName => Table switch
-        {
-            CraftingTable.Workbench => "piece_workbench",
-            CraftingTable.Cauldron => "piece_cauldron",
-            CraftingTable.Forge => "forge",
-            CraftingTable.ArtisanTable => "piece_artisanstation",
-            CraftingTable.StoneCutter => "piece_stonecutter",
-            CraftingTable.MageTable => "piece_magetable",
-            CraftingTable.BlackForge => "blackforge",
-            CraftingTable.FoodPreparationTable => "piece_preptable",
-            CraftingTable.MeadKetill => "piece_MeadCauldron",
-            CraftingTable.Custom => custom,
-            _ => null
-        };
+        // The station prefab of each table the plugin sets.
+        internal string PrefabName => Table == CraftingTable.Workbench ? "piece_workbench" : null;
     }
 
     public class BuildPieceCategoryList
     {
-        public BuildPieceCategory Category = BuildPieceCategory.Misc;
         public string custom;
 
-        public void Set(BuildPieceCategory category)
-        {
-            Category = category;
-            custom = null;
-        }
-
-        public void Set(string customCategory)
-        {
-            Category = BuildPieceCategory.Custom;
-            custom = customCategory;
-        }
+        public void Set(string customCategory) => custom = customCategory;
     }
 
     public struct SpecialProperties
     {
         public bool AdminOnly;
-        public bool NoConfig;
     }
 
     public class BuildPiece
@@ -111,8 +76,6 @@ namespace PieceManager
         public readonly CraftingStationList Crafting = new CraftingStationList();
         public readonly BuildPieceCategoryList Category = new BuildPieceCategoryList();
         public SpecialProperties SpecialProperties;
-
-        public static IReadOnlyList<BuildPiece> RegisteredPieces => registeredPieces;
 
         public BuildPiece(string assetBundleFileName, string prefabName, string folderName = "assets")
             : this(LoadAssetBundle(assetBundleFileName, folderName), prefabName) { }
@@ -155,12 +118,6 @@ namespace PieceManager
             return customCategories[name] = (Piece.PieceCategory)next;
         }
 
-        public static string GetCategoryName(Piece.PieceCategory category) =>
-            customCategories.FirstOrDefault(pair => pair.Value == category).Key ?? category.ToString();
-
-        private Piece.PieceCategory ResolveCategory() => Category.Category == BuildPieceCategory.Custom
-            ? GetCategory(Category.custom ?? "Misc")
-            : (Piece.PieceCategory)(int)Category.Category;
 
         private static void EnsurePatched()
         {
@@ -206,7 +163,7 @@ namespace PieceManager
                     Warn($"The required item '{requirement.itemName}' for piece '{Prefab.name}' does not exist in ObjectDB; it is left out.");
                 return resItem == null ? null : new Piece.Requirement { m_resItem = resItem, m_amount = requirement.amount, m_recover = requirement.recover };
             }).Where(r => r != null).ToArray();
-            piece.m_category = ResolveCategory();
+            piece.m_category = GetCategory(Category.custom ?? "Misc");
 
             string stationName = Crafting.PrefabName;
             GameObject stationPrefab = !string.IsNullOrEmpty(stationName) && scene != null ? scene.GetPrefab(stationName) : null;
@@ -222,7 +179,7 @@ namespace PieceManager
                 return;
             }
             if (!table.m_pieces.Contains(Prefab)) table.m_pieces.Add(Prefab);
-            if (Category.Category == BuildPieceCategory.Custom && !table.m_categories.Contains(piece.m_category))
+            if (Category.custom != null && !table.m_categories.Contains(piece.m_category))
             {
                 // Labels run parallel to the categories; a table without labels for its own gets their names first.
                 while (table.m_categoryLabels.Count < table.m_categories.Count)
