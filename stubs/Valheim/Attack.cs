@@ -1,7 +1,7 @@
 // Stand-in for the game's Attack (not the real game): one swing or shot of a weapon. Start checks it can run; its first
 // Update is the trigger: the start noise is raised, then a ranged attack spends ammo (UseAmmo) and fires its projectiles
-// (FireProjectileBurst), a melee one hits what is in reach. Also the small ZSyncAnimation, CharacterAnimEvent and
-// VisEquipment components the attack and Humanoid pass around (stand-ins too).
+// (FireProjectileBurst), a melee one hits what is in reach. Also the empty ZSyncAnimation, CharacterAnimEvent and
+// VisEquipment components Humanoid passes to Start (stand-ins too).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,7 +13,6 @@ public partial class Attack
 
     public AttackType m_attackType = AttackType.Horizontal;
     public string m_attackAnimation = "";
-    public float m_attackStamina = 20f;
     public float m_attackStartNoise = 10f;
     public float m_attackHitNoise = 30f;
     public float m_damageMultiplier = 1f;
@@ -25,34 +24,20 @@ public partial class Attack
     public float m_raiseSkillAmount = 1f;
     public float m_attackRange = 1.5f;
     public float m_attackHeight = 0.6f;
-    public float m_attackOffset;
     public float m_attackAngle = 90f;
-    public float m_attackRayWidth;
     public float m_triggerTime = 0.2f;
-    public bool m_requiresReload;
     public bool m_bowDraw;
     public float m_drawDurationMin;
-    public float m_drawStaminaDrain;
     public GameObject m_attackProjectile;
     public float m_projectileVel = 10f;
     public float m_projectileVelMin = 2f;
     public float m_projectileAccuracy = 10f;
     public float m_projectileAccuracyMin = 20f;
-    public bool m_useCharacterFacing;
-    public float m_launchAngle;
     public int m_projectiles = 1;
-    public int m_projectileBursts = 1;
-    public EffectList m_hitEffect = new EffectList();
-    public EffectList m_triggerEffect = new EffectList();
 
     public Humanoid m_character;
-    public Rigidbody m_body;
-    public ZSyncAnimation m_zanim;
-    public CharacterAnimEvent m_animEvent;
-    public VisEquipment m_visEquipment;
     public ItemDrop.ItemData m_weapon;
     public ItemDrop.ItemData m_ammoItem;
-    public ItemDrop.ItemData m_lastUsedAmmo;
     public float m_attackDrawPercentage;
     public float m_time;
     public bool m_wasTriggered;
@@ -67,7 +52,6 @@ public partial class Attack
     }
 
     public ItemDrop.ItemData GetWeapon() => m_weapon;
-    public float GetAttackDrawPercentage() => m_attackDrawPercentage;
     public bool IsDone() => m_done;
     public void Stop() => m_done = true;
     public bool IsRanged() => m_attackType == AttackType.Projectile || m_attackType == AttackType.TriggerProjectile;
@@ -77,10 +61,6 @@ public partial class Attack
     {
         if (character == null || weapon == null) return false;
         m_character = character;
-        m_body = body;
-        m_zanim = zanim;
-        m_animEvent = animEvent;
-        m_visEquipment = visEquipment;
         m_weapon = weapon;
         m_attackDrawPercentage = attackDrawPercentage;
         m_time = 0f;
@@ -97,7 +77,6 @@ public partial class Attack
             }
             if (character.GetAmmoItem() != ammo && ammo.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Ammo) character.EquipItem(ammo, false);
         }
-        if (zanim != null) zanim.SetTrigger(m_attackAnimation);
         return true;
     }
 
@@ -144,12 +123,10 @@ public partial class Attack
     {
         if (m_character == null) { m_done = true; return; }
         m_character.AddNoise(m_attackStartNoise);
-        m_triggerEffect.Create(m_character.transform.position, m_character.transform.rotation);
         if (IsRanged())
         {
             if (!UseAmmo(out ItemDrop.ItemData ammoItem)) { m_done = true; return; }
             if (ammoItem != null) m_ammoItem = ammoItem;
-            m_lastUsedAmmo = m_ammoItem;
             FireProjectileBurst();
         }
         else if (m_attackType != AttackType.None) DoMeleeAttack();
@@ -199,11 +176,10 @@ public partial class Attack
         float accuracy = Mathf.Lerp(m_projectileAccuracyMin, m_projectileAccuracy, draw);
         float hitNoise = m_attackHitNoise + (ammoAttack != null && ammoAttack.m_attackProjectile != null ? ammoAttack.m_attackHitNoise : 0f);
         Vector3 spawn = m_character.GetEyePoint();
-        Vector3 aim = m_useCharacterFacing ? m_character.transform.forward : m_character.GetAimDir(spawn);
-        if (m_launchAngle != 0f) aim = Quaternion.AngleAxis(m_launchAngle, Vector3.Cross(Vector3.up, aim).normalized) * aim;
+        Vector3 aim = m_character.GetAimDir(spawn);
         Quaternion aimRot = Quaternion.LookRotation(aim, Vector3.up);
         HitData template = BuildHit(ammo, spawn, aim);
-        int count = Mathf.Max(1, m_projectiles) * Mathf.Max(1, m_projectileBursts);
+        int count = Mathf.Max(1, m_projectiles);
         for (int i = 0; i < count; i++)
         {
             Quaternion spread = Quaternion.Euler(UnityEngine.Random.Range(-accuracy, accuracy), UnityEngine.Random.Range(-accuracy, accuracy), 0f);
@@ -226,7 +202,7 @@ public partial class Attack
         if (forward.sqrMagnitude < 0.001f) forward = m_character.transform.forward;
         forward.Normalize();
         int mask = LayerMask.GetMask("character", "character_net", "character_noenv", "hitbox", "piece", "Default", "static_solid");
-        foreach (Collider collider in Physics.OverlapSphere(origin + forward * m_attackOffset, m_attackRange + m_attackRayWidth, mask, QueryTriggerInteraction.Ignore))
+        foreach (Collider collider in Physics.OverlapSphere(origin, m_attackRange, mask, QueryTriggerInteraction.Ignore))
         {
             GameObject go = Projectile.FindHitObject(collider);
             if (go == null || go == m_character.gameObject) continue;
@@ -241,7 +217,6 @@ public partial class Attack
             Vector3 point = collider.ClosestPoint(origin);
             HitData hit = BuildHit(null, point, forward);
             destructible.Damage(hit);
-            m_hitEffect.Create(point, Quaternion.identity);
             m_character.AddNoise(m_attackHitNoise);
         }
     }
@@ -249,28 +224,12 @@ public partial class Attack
 
 public partial class ZSyncAnimation : MonoBehaviour
 {
-    public readonly Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
-    public string m_lastTrigger = "";
-    public void SetTrigger(string name) { if (!string.IsNullOrEmpty(name)) m_lastTrigger = name; }
-    public void SetBool(string name, bool value) => m_bools[name] = value;
-    public bool GetBool(string name) => m_bools.TryGetValue(name, out bool v) && v;
 }
 
 public partial class CharacterAnimEvent : MonoBehaviour
 {
-    public Character m_character;
-    public void Awake() => m_character = GetComponentInParent<Character>();
 }
 
 public partial class VisEquipment : MonoBehaviour
 {
-    public string m_rightItem = "";
-    public string m_leftItem = "";
-    public string m_chestItem = "";
-    public string m_legItem = "";
-    public string m_helmetItem = "";
-    public string m_shoulderItem = "";
-    public string m_utilityItem = "";
-    public Transform m_backShield;
-    public void Awake() => m_backShield = Utils.FindChild(transform, "BackShield_attach");
 }

@@ -1,6 +1,6 @@
 // Stand-in for the game's creature AI (not the real game): BaseAI decides who is an enemy by faction, can be
 // aggravated, alerted by noise and damage, and (MonsterAI) sleep until something wakes it. Creatures here stand still:
-// the AI keeps state and picks a target, runs move them.
+// the AI keeps state, runs move them.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,25 +10,15 @@ public partial class BaseAI : MonoBehaviour
 
     public float m_viewRange = 50f;
     public float m_viewAngle = 90f;
-    public float m_hearRange = 9999f;
-    public bool m_passiveAggresive;
     public bool m_aggravatable;
     public bool m_aggravated;
     public bool m_alerted;
     public bool m_sleeping;
     public Character m_character;
-    public ZNetView m_nview;
-    public Character m_targetCreature;
-    public float m_timeSinceHurt = 99999f;
-    public EffectList m_alertedEffects = new EffectList();
-    public EffectList m_wakeupEffects = new EffectList();
-
-    public static List<BaseAI> GetAllInstances() => s_instances;
 
     public virtual void Awake()
     {
         m_character = GetComponent<Character>();
-        m_nview = GetComponent<ZNetView>();
         if (!s_instances.Contains(this)) s_instances.Add(this);
     }
 
@@ -36,29 +26,20 @@ public partial class BaseAI : MonoBehaviour
 
     public virtual void Update()
     {
-        m_timeSinceHurt += Time.deltaTime;
         if (m_character == null || m_character.IsDead() || IsSleeping()) return;
         UpdateTarget();
     }
 
-    // Nearest enemy it can see or hear; sighting one alerts the creature.
+    // An enemy it can see or hear alerts the creature.
     public void UpdateTarget()
     {
-        if (m_targetCreature != null && (m_targetCreature.IsDead() || !IsEnemy(m_targetCreature))) m_targetCreature = null;
-        Character best = null;
-        float bestDistance = float.MaxValue;
         foreach (Character other in Character.GetAllCharacters())
         {
             if (other == null || other == m_character || other.IsDead() || !IsEnemy(other)) continue;
             float distance = Vector3.Distance(transform.position, other.transform.position);
             bool seen = distance <= m_viewRange && CanSeeTarget(other);
-            bool heard = distance <= Mathf.Min(m_hearRange, other.GetNoiseRange());
-            if ((seen || heard) && distance < bestDistance) { best = other; bestDistance = distance; }
-        }
-        if (best != null)
-        {
-            m_targetCreature = best;
-            SetAlerted(true);
+            bool heard = distance <= other.GetNoiseRange();
+            if (seen || heard) { SetAlerted(true); return; }
         }
     }
 
@@ -94,24 +75,15 @@ public partial class BaseAI : MonoBehaviour
     public bool IsAggravated() => m_aggravated;
     public void SetAggravated(bool aggro) { if (m_aggravatable) m_aggravated = aggro; }
     public virtual bool IsSleeping() => m_sleeping;
-    public void Wakeup() { if (!m_sleeping) return; m_sleeping = false; m_wakeupEffects.Create(transform.position, transform.rotation); }
+    public void Wakeup() => m_sleeping = false;
     public bool IsAlerted() => m_alerted;
-    public Character GetTargetCreature() => m_targetCreature;
-    public float GetTimeSinceHurt() => m_timeSinceHurt;
 
-    public void SetAlerted(bool alert)
-    {
-        if (alert == m_alerted) return;
-        m_alerted = alert;
-        if (alert) m_alertedEffects.Create(transform.position, transform.rotation);
-    }
+    public void SetAlerted(bool alert) => m_alerted = alert;
 
     public virtual void OnDamaged(float damage, Character attacker)
     {
-        m_timeSinceHurt = 0f;
         Wakeup();
         if (attacker != null && attacker.IsPlayer() && m_aggravatable) SetAggravated(true);
-        if (attacker != null && IsEnemy(attacker)) m_targetCreature = attacker;
         SetAlerted(true);
     }
 
@@ -130,9 +102,7 @@ public partial class BaseAI : MonoBehaviour
 
 public partial class MonsterAI : BaseAI
 {
-    public float m_alertRange = 9999f;
     public float m_wakeupRange = 5f;
-    public bool m_noiseWakeup = true;
 
     // A sleeper wakes when an enemy comes close or makes enough noise near it.
     public override void Update()
@@ -142,7 +112,7 @@ public partial class MonsterAI : BaseAI
             {
                 if (other == null || other.IsDead() || !IsEnemy(other)) continue;
                 float distance = Vector3.Distance(transform.position, other.transform.position);
-                if (distance <= m_wakeupRange || (m_noiseWakeup && distance <= other.GetNoiseRange() * 0.5f)) { Wakeup(); break; }
+                if (distance <= m_wakeupRange || distance <= other.GetNoiseRange() * 0.5f) { Wakeup(); break; }
             }
         base.Update();
     }

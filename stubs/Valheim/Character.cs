@@ -17,7 +17,6 @@ public partial class Character : MonoBehaviour, IDestructible
 
     public string m_name = "";
     public Faction m_faction = Faction.AnimalsVeg;
-    public bool m_boss;
     public bool m_tamed;
     public int m_level = 1;
     public float m_health = 10f;
@@ -36,9 +35,6 @@ public partial class Character : MonoBehaviour, IDestructible
     public bool m_havePosition;
     public float m_noiseRange;
     public HitData m_lastHit;
-    public float m_lastHitTime = -1f;
-    public EffectList m_hitEffects = new EffectList();
-    public EffectList m_deathEffects = new EffectList();
 
     public static List<Character> GetAllCharacters() => s_characters;
 
@@ -84,15 +80,12 @@ public partial class Character : MonoBehaviour, IDestructible
 
     public virtual bool IsPlayer() => false;
     public virtual bool IsTamed() => m_tamed;
-    public bool IsBoss() => m_boss;
     public virtual bool IsPVPEnabled() => false;
     public Faction GetFaction() => IsTamed() ? Faction.Players : m_faction;
     public int GetLevel() => m_level;
-    public void SetLevel(int level) => m_level = Mathf.Max(1, level);
     public BaseAI GetBaseAI() => m_baseAI != null ? m_baseAI : (m_baseAI = GetComponent<BaseAI>());
     public SEMan GetSEMan() => m_seman;
     public ZDOID GetZDOID() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
-    public bool IsOwner() => m_nview != null && m_nview.IsValid() && m_nview.IsOwner();
     public virtual string GetHoverName() => Localization.instance.Localize(m_name);
 
     public virtual bool IsDead()
@@ -140,7 +133,6 @@ public partial class Character : MonoBehaviour, IDestructible
 
     public virtual bool InAttack() => false;
     public virtual bool IsCrouching() => false;
-    public virtual bool IsBlocking() => false;
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
     public virtual void ShowPickupMessage(ItemDrop.ItemData item, int amount) { }
 
@@ -160,10 +152,8 @@ public partial class Character : MonoBehaviour, IDestructible
         if (m_nview != null && m_nview.IsValid() && !m_nview.IsOwner()) return;
         Character attacker = hit.GetAttacker();
         m_lastHit = hit;
-        m_lastHitTime = Time.time;
         if (hit.m_statusEffectHash != 0 && m_seman != null) m_seman.AddStatusEffect(hit.m_statusEffectHash, true, hit.m_itemLevel, hit.m_skillLevel);
         float damage = hit.GetTotalDamage();
-        m_hitEffects.Create(hit.m_point, Quaternion.identity);
         BaseAI ai = GetBaseAI();
         if (ai != null) ai.OnDamaged(damage, attacker);
         if (EnemyHud.instance != null && !IsPlayer() && Player.m_localPlayer != null &&
@@ -177,7 +167,6 @@ public partial class Character : MonoBehaviour, IDestructible
         m_dead = true;
         m_localHealth = 0f;
         if (m_nview != null && m_nview.IsValid()) m_nview.GetZDO().Set("dead", true);
-        m_deathEffects.Create(transform.position, transform.rotation);
         if (!IsPlayer())
         {
             if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject);

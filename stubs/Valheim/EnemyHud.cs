@@ -13,10 +13,8 @@ public partial class EnemyHud : MonoBehaviour
         public Character m_character;
         public BaseAI m_ai;
         public GameObject m_gui;
-        public RectTransform m_healthRoot;
         public Image m_healthFast;
         public TMP_Text m_name;
-        public TMP_Text m_level;
         public float m_hoverTimer = 99999f;
     }
 
@@ -52,16 +50,12 @@ public partial class EnemyHud : MonoBehaviour
             hud.m_gui.transform.SetParent(m_hudRoot.transform, false);
             var health = new GameObject("Health", typeof(RectTransform), typeof(Image));
             health.transform.SetParent(hud.m_gui.transform, false);
-            hud.m_healthRoot = (RectTransform)health.transform;
-            hud.m_healthRoot.sizeDelta = new Vector2(100f, 8f);
+            ((RectTransform)health.transform).sizeDelta = new Vector2(100f, 8f);
             hud.m_healthFast = health.GetComponent<Image>();
             var name = new GameObject("Name", typeof(RectTransform));
             name.transform.SetParent(hud.m_gui.transform, false);
             ((RectTransform)name.transform).anchoredPosition = new Vector2(0f, 14f);
             hud.m_name = name.AddComponent<TextMeshProUGUI>();
-            var level = new GameObject("Level", typeof(RectTransform));
-            level.transform.SetParent(hud.m_gui.transform, false);
-            hud.m_level = level.AddComponent<TextMeshProUGUI>();
             m_huds[c] = hud;
         }
         hud.m_hoverTimer = 0f;
@@ -89,10 +83,9 @@ public partial class EnemyHud : MonoBehaviour
                 continue;
             }
             hud.m_hoverTimer += dt;
-            bool show = hud.m_hoverTimer < m_hoverShowDuration || (hud.m_ai != null && hud.m_ai.IsAlerted()) || c.IsBoss();
+            bool show = hud.m_hoverTimer < m_hoverShowDuration || (hud.m_ai != null && hud.m_ai.IsAlerted());
             if (hud.m_gui.activeSelf != show) hud.m_gui.SetActive(show);
             hud.m_name.text = c.GetHoverName();
-            hud.m_level.text = c.GetLevel() > 1 ? new string('*', c.GetLevel() - 1) : "";
             hud.m_healthFast.fillAmount = c.GetHealthPercentage();
             if (camera != null) hud.m_gui.transform.position = camera.WorldToScreenPoint(c.GetTopPoint());
         }

@@ -17,10 +17,6 @@ public partial class PlayerProfile
         m_playerID = 1L + (long)(s_random.NextDouble() * (long.MaxValue / 2));
     }
 
-    public long GetPlayerID() => m_playerID;
-    public string GetName() => m_playerName;
-    public bool HaveSavedPlayer() => m_playerData != null;
-
     public void SavePlayerData(Player player)
     {
         if (player == null) return;
@@ -54,8 +50,6 @@ public partial class Game : MonoBehaviour
     {
         if (instance == this) instance = null;
     }
-
-    public PlayerProfile GetPlayerProfile() => m_playerProfile;
 
     public Player SpawnPlayer(Vector3 spawnPoint)
     {

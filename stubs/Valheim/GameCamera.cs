@@ -11,8 +11,6 @@ public partial class GameCamera : MonoBehaviour
     public Camera m_skyCamera;
     public float m_fov = 65f;
     public float m_distance = 4f;
-    public float m_minDistance = 1f;
-    public float m_maxDistance = 8f;
     public bool m_freeFly;
 
     public void Awake()
@@ -50,11 +48,9 @@ public partial class GameCamera : MonoBehaviour
         if (m_freeFly || player == null) return;
         Vector3 look = player.GetLookDir();
         Vector3 eye = player.GetEyePoint();
-        Vector3 pos = eye - look * Mathf.Clamp(m_distance, m_minDistance, m_maxDistance);
+        Vector3 pos = eye - look * m_distance;
         if (ZoneSystem.instance != null) pos.y = Mathf.Max(pos.y, ZoneSystem.instance.GetGroundHeight(pos) + 0.3f);
         transform.position = pos;
         transform.rotation = Quaternion.LookRotation(look, Vector3.up);
     }
-
-    public Vector3 GetCameraPosition() => transform.position;
 }

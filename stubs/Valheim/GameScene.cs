@@ -113,8 +113,8 @@ public static partial class GameScene
             s.m_attack = new Attack
             {
                 m_attackType = Attack.AttackType.Projectile, m_attackAnimation = "bow_fire", m_bowDraw = true, m_drawDurationMin = 0.8f,
-                m_drawStaminaDrain = 10f, m_projectileVel = 60f, m_projectileVelMin = 2f, m_projectileAccuracy = 1f, m_projectileAccuracyMin = 20f,
-                m_attackStartNoise = 10f, m_attackHitNoise = 20f, m_attackStamina = 0f,
+                m_projectileVel = 60f, m_projectileVelMin = 2f, m_projectileAccuracy = 1f, m_projectileAccuracyMin = 20f,
+                m_attackStartNoise = 10f, m_attackHitNoise = 20f,
             };
         });
         Arrow("ArrowWood", "$item_arrow_wood", 22f, 0f);

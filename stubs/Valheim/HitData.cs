@@ -34,7 +34,6 @@ public partial class HitData
 
         // What a creature takes: every type but the tool ones (chop, pickaxe), which only trees and rocks feel.
         public float GetTotalDamage() => m_damage + m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit;
-        public bool HaveDamage() => GetTotalDamage() > 0f || m_chop > 0f || m_pickaxe > 0f;
 
         public override string ToString()
         {
@@ -51,7 +50,6 @@ public partial class HitData
     public bool m_dodgeable;
     public bool m_blockable;
     public bool m_ranged;
-    public bool m_ignorePVP;
     public short m_toolTier;
     public float m_pushForce;
     public float m_backstabBonus = 1f;
@@ -88,6 +86,4 @@ public partial class HitData
     }
 
     public bool HaveAttacker() => m_attacker != ZDOID.None;
-
-    public override string ToString() => "HitData(" + m_damage + ", total " + GetTotalDamage().ToString("0.##", CultureInfo.InvariantCulture) + ")";
 }

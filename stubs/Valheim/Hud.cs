@@ -1,14 +1,12 @@
 // Stand-in for the game's Hud, Menu and Minimap (not the real game): the screen parts that hide the HUD or take over
-// input. Runs open and close them through Show/Hide (Menu, Minimap), m_userHidden, the piece selection window and the
-// radial menu's Open/Close.
+// input. Runs open and close them through Menu's Show/Hide, Minimap's m_mode, SetUserHidden, the piece selection window
+// and the radial menu's m_open.
 using UnityEngine;
 
 public partial class RadialMenu : MonoBehaviour
 {
     public bool m_open;
     public bool Active => m_open && gameObject.activeInHierarchy;
-    public void Open() { m_open = true; gameObject.SetActive(true); }
-    public void Close() { m_open = false; gameObject.SetActive(false); }
 }
 
 public partial class Hud : MonoBehaviour
@@ -25,7 +23,7 @@ public partial class Hud : MonoBehaviour
         instance = this;
         if (m_rootObject == null) m_rootObject = Child("hudroot");
         if (m_pieceSelectionWindow == null) { m_pieceSelectionWindow = Child("PieceSelection"); m_pieceSelectionWindow.SetActive(false); }
-        if (m_radialMenu == null) { m_radialMenu = Child("RadialMenu").AddComponent<RadialMenu>(); m_radialMenu.Close(); }
+        if (m_radialMenu == null) m_radialMenu = Child("RadialMenu").AddComponent<RadialMenu>();
     }
 
     private GameObject Child(string name)
@@ -40,7 +38,6 @@ public partial class Hud : MonoBehaviour
     public static bool IsUserHidden() => instance != null && instance.m_userHidden;
     public static bool IsPieceSelectionVisible() => instance != null && instance.m_pieceSelectionWindow != null && instance.m_pieceSelectionWindow.activeInHierarchy;
     public void SetUserHidden(bool hidden) { m_userHidden = hidden; if (m_rootObject != null) m_rootObject.SetActive(!hidden); }
-    public void TogglePieceSelection() => m_pieceSelectionWindow.SetActive(!m_pieceSelectionWindow.activeSelf);
 }
 
 public partial class Menu : MonoBehaviour
@@ -70,7 +67,4 @@ public partial class Minimap : MonoBehaviour
     public void Awake() => instance = this;
     public void OnDestroy() { if (instance == this) instance = null; }
     public static bool IsOpen() => instance != null && instance.m_mode == MapMode.Large;
-    public void SetMapMode(MapMode mode) => m_mode = mode;
-    public void ShowLarge() => m_mode = MapMode.Large;
-    public void HideLarge() => m_mode = MapMode.Small;
 }

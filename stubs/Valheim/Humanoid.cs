@@ -5,8 +5,6 @@ using UnityEngine;
 
 public partial class Humanoid : Character
 {
-    public const float PickupRange = 2f;
-
     public Inventory m_inventory;
     public ItemDrop.ItemData m_rightItem;
     public ItemDrop.ItemData m_leftItem;
@@ -17,24 +15,16 @@ public partial class Humanoid : Character
     public ItemDrop.ItemData m_utilityItem;
     public ItemDrop.ItemData m_trinketItem;
     public ItemDrop.ItemData m_ammoItem;
-    public ItemDrop.ItemData m_hiddenLeftItem;
-    public ItemDrop.ItemData m_hiddenRightItem;
     public Attack m_currentAttack;
-    public bool m_currentAttackIsSecondary;
     public Attack m_previousAttack;
     public float m_timeSinceLastAttack = 999f;
-    public float m_lastCombatTimer = 999f;
     public float m_attackDrawTime = -1f;
-    public ItemDrop m_unarmedWeapon;
-    public GameObject[] m_defaultItems = new GameObject[0];
     public HashSet<StatusEffect> m_equipStatusEffects = new HashSet<StatusEffect>();
     public VisEquipment m_visEquipment;
     public ZSyncAnimation m_zanim;
     public CharacterAnimEvent m_animEvent;
     public EffectList m_pickupEffects = new EffectList();
-    public EffectList m_dropEffects = new EffectList();
     public EffectList m_equipEffects = new EffectList();
-    public EffectList m_consumeItemEffects = new EffectList();
 
     public override void Awake()
     {
@@ -46,10 +36,7 @@ public partial class Humanoid : Character
         m_equipStatusEffects = new HashSet<StatusEffect>();
     }
 
-    public virtual void Start()
-    {
-        if (!IsPlayer() && IsOwner()) GiveDefaultItems();
-    }
+    public virtual void Start() { }
 
     public override void OnDestroy() => base.OnDestroy();
 
@@ -58,7 +45,6 @@ public partial class Humanoid : Character
         base.Update();
         float dt = Time.deltaTime;
         m_timeSinceLastAttack += dt;
-        m_lastCombatTimer += dt;
         UpdateAttack(dt);
     }
 
@@ -69,21 +55,7 @@ public partial class Humanoid : Character
         if (m_currentAttack != null && m_currentAttack.IsDone()) m_currentAttack = null;
     }
 
-    public void GiveDefaultItems()
-    {
-        if (m_defaultItems == null) return;
-        foreach (GameObject prefab in m_defaultItems)
-        {
-            ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-            if (drop == null) continue;
-            ItemDrop.ItemData item = drop.m_itemData.Clone();
-            item.m_dropPrefab = prefab;
-            if (m_inventory.AddItem(item)) EquipItem(item, false);
-        }
-    }
-
     public Inventory GetInventory() => m_inventory;
-    public ItemDrop.ItemData GetRightItem() => m_rightItem;
     public ItemDrop.ItemData GetLeftItem() => m_leftItem;
     public ItemDrop.ItemData GetAmmoItem() => m_ammoItem;
 
@@ -92,7 +64,7 @@ public partial class Humanoid : Character
         if (m_rightItem != null && m_rightItem.IsWeapon()) return m_rightItem;
         if (m_leftItem != null && m_leftItem.IsWeapon() && m_leftItem.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Torch) return m_leftItem;
         if (m_rightItem != null && m_rightItem.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Tool) return m_rightItem;
-        return m_unarmedWeapon != null ? m_unarmedWeapon.m_itemData : null;
+        return null;
     }
 
     // The equipment slots in one place, for the plain loops below.
@@ -167,8 +139,6 @@ public partial class Humanoid : Character
         void Clear(ref ItemDrop.ItemData slot) { if (slot == item) { slot = null; found = true; } }
         Clear(ref m_rightItem); Clear(ref m_leftItem); Clear(ref m_chestItem); Clear(ref m_legItem); Clear(ref m_helmetItem);
         Clear(ref m_shoulderItem); Clear(ref m_utilityItem); Clear(ref m_trinketItem); Clear(ref m_ammoItem);
-        if (m_hiddenLeftItem == item) m_hiddenLeftItem = null;
-        if (m_hiddenRightItem == item) m_hiddenRightItem = null;
         if (!found) return;
         item.m_equipped = false;
         if (item.IsWeapon()) { m_attackDrawTime = -1f; }
@@ -210,15 +180,7 @@ public partial class Humanoid : Character
 
     public void SetupEquipment()
     {
-        if (m_visEquipment != null) SetupVisEquipment(m_visEquipment);
         UpdateEquipmentStatusEffects();
-    }
-
-    public void SetupVisEquipment(VisEquipment visEq)
-    {
-        string N(ItemDrop.ItemData i) => i != null ? Utils.GetPrefabName(i.m_dropPrefab) : "";
-        visEq.m_rightItem = N(m_rightItem); visEq.m_leftItem = N(m_leftItem); visEq.m_chestItem = N(m_chestItem); visEq.m_legItem = N(m_legItem);
-        visEq.m_helmetItem = N(m_helmetItem); visEq.m_shoulderItem = N(m_shoulderItem); visEq.m_utilityItem = N(m_utilityItem);
     }
 
     // Each equipped item's effect, and each set's effect once enough of it is worn; one copy each, no stacking.
@@ -256,7 +218,6 @@ public partial class Humanoid : Character
         {
             m_seman.AddStatusEffect(item.m_shared.m_consumeStatusEffect, true);
             inventory.RemoveOneItem(item);
-            m_consumeItemEffects.Create(transform.position, Quaternion.identity);
             return;
         }
         if (inventory == m_inventory && !InAttack())
@@ -278,7 +239,6 @@ public partial class Humanoid : Character
         item.m_equipped = false;
         if (amount >= item.m_stack) inventory.RemoveItem(item);
         else inventory.RemoveItem(item, amount);
-        m_dropEffects.Create(pos, Quaternion.identity);
         return true;
     }
 
@@ -327,10 +287,8 @@ public partial class Humanoid : Character
         if (!attack.Start(this, m_body, m_zanim, m_animEvent, m_visEquipment, weapon, m_previousAttack, m_timeSinceLastAttack, GetAttackDrawPercentage()))
             return false;
         m_currentAttack = attack;
-        m_currentAttackIsSecondary = secondaryAttack;
         m_previousAttack = attack;
         m_timeSinceLastAttack = 0f;
-        m_lastCombatTimer = 0f;
         return true;
     }
 

@@ -19,7 +19,6 @@ public partial class InventoryGrid : MonoBehaviour
         public TMP_Text m_amount;
         public TMP_Text m_binding;
         public GameObject m_equiped;
-        public GameObject m_selected;
         public bool m_used;
     }
 
@@ -72,7 +71,6 @@ public partial class InventoryGrid : MonoBehaviour
             e.m_binding.gameObject.SetActive(binding);
             e.m_binding.enabled = binding;
             e.m_binding.text = binding ? (e.m_pos.x + 1).ToString() : "";
-            e.m_selected.SetActive(ZInput.IsGamepadActive() && e.m_pos == m_selected);
             if (e.m_used) continue;
             e.m_icon.enabled = false;
             e.m_icon.sprite = null;
@@ -102,7 +100,6 @@ public partial class InventoryGrid : MonoBehaviour
                 e.m_amount = Part(go, "amount").AddComponent<TextMeshProUGUI>();
                 e.m_binding = Part(go, "binding").AddComponent<TextMeshProUGUI>();
                 e.m_equiped = Part(go, "equiped");
-                e.m_selected = Part(go, "selected");
                 m_elements.Add(e);
             }
     }
@@ -142,7 +139,6 @@ public partial class InventoryGrid : MonoBehaviour
     }
 
     public ItemDrop.ItemData GetGamepadSelectedItem() => m_inventory != null ? m_inventory.GetItemAt(m_selected.x, m_selected.y) : null;
-    public void SetSelection(Vector2i pos) => m_selected = pos;
     public void ResetView() => m_selected = new Vector2i(0, 0);
 
     // A click on a cell: left goes to m_onSelected with the modifier held, right to m_onRightClick.

@@ -19,7 +19,6 @@ public partial class InventoryGui : MonoBehaviour
     public InventoryGrid m_containerGrid;
     public TMP_Text m_containerName;
     public TMP_Text m_containerWeight;
-    public TMP_Text m_weight;
     public Button m_takeAllButton;
     public Button m_stackAllButton;
     public Button m_tabUpgrade;
@@ -38,7 +37,6 @@ public partial class InventoryGui : MonoBehaviour
         m_player = Panel("Player", m_root, new Vector2(300f, 520f), new Vector2(580f, 320f));
         m_playerGrid = Panel("PlayerGrid", m_player, new Vector2(0f, -20f), new Vector2(560f, 280f)).gameObject.AddComponent<InventoryGrid>();
         m_playerGrid.m_showBindings = true;
-        m_weight = Text("Weight", m_player, new Vector2(600f, -20f), "");
 
         m_container = Panel("Container", m_root, new Vector2(1000f, 900f), new Vector2(600f, 420f));
         m_containerName = Text("container_name", m_container, new Vector2(0f, 30f), "");
@@ -116,7 +114,6 @@ public partial class InventoryGui : MonoBehaviour
         m_playerGrid.UpdateInventory(player.GetInventory(), player, m_dragItem);
         UpdateContainer(player);
         UpdateContainerWeight();
-        m_weight.text = Mathf.CeilToInt(player.GetInventory().GetTotalWeight()).ToString();
         UpdateClicks(player);
         if (m_dragGo != null) m_dragGo.transform.position = Input.mousePosition;
     }

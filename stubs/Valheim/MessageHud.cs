@@ -10,12 +10,8 @@ public partial class MessageHud : MonoBehaviour
 
     public partial class MsgData
     {
-        public MessageType m_type;
         public string m_text;
         public int m_amount;
-        public Sprite m_icon;
-        public float m_time;
-        public override string ToString() => m_amount > 1 ? m_text + " x" + m_amount : m_text;
     }
 
     public const int MaxLog = 200;
@@ -55,7 +51,7 @@ public partial class MessageHud : MonoBehaviour
     public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null)
     {
         string localized = Localization.instance.Localize(text ?? "");
-        m_log.Add(new MsgData { m_type = type, m_text = localized, m_amount = amount, m_icon = icon, m_time = Time.time });
+        m_log.Add(new MsgData { m_text = localized, m_amount = amount });
         if (m_log.Count > MaxLog) m_log.RemoveAt(0);
         if (type == MessageType.Center)
         {
@@ -64,7 +60,4 @@ public partial class MessageHud : MonoBehaviour
         }
         else m_messageText.text = amount > 1 ? localized + " x" + amount : localized;
     }
-
-    public MsgData GetLastMessage() => m_log.Count > 0 ? m_log[m_log.Count - 1] : null;
-    public void ClearLog() => m_log.Clear();
 }

@@ -19,21 +19,16 @@ public partial class Player : Humanoid
     public bool m_teleporting;
     public float m_autoPickupRange = 2f;
     public int m_autoPickupMask;
-    public float m_walkSpeed = 1.6f;
     public float m_runSpeed = 7f;
     public float m_crouchSpeed = 2f;
     public float m_speed = 4f;
     public float m_lookYaw;
     public float m_lookPitch;
-    public float m_lightFactor = 1f;
-    public float m_lastSpawnTime = -1f;
-    public GameObject m_placementMarkerInstance;
     public GameObject m_hovering;
-    public Character m_hoveringCreature;
     public float m_maxInteractDistance = 5f;
 
     public Vector3 m_moveInput;
-    public bool m_attack, m_attackHold, m_secondaryAttack, m_secondaryAttackHold, m_blocking, m_run, m_autoRun;
+    public bool m_attack, m_attackHold, m_secondaryAttack, m_run, m_autoRun;
 
     public static List<Player> GetAllPlayers() => s_players;
 
@@ -90,8 +85,6 @@ public partial class Player : Humanoid
         m_attack = attack;
         m_attackHold = attackHold;
         m_secondaryAttack = secondaryAttack;
-        m_secondaryAttackHold = secondaryAttackHold;
-        m_blocking = blockHold;
         m_run = run;
         if (autoRun) m_autoRun = !m_autoRun;
         if (crouch) m_crouchToggled = !m_crouchToggled;
@@ -141,7 +134,6 @@ public partial class Player : Humanoid
     public void UpdateHover()
     {
         m_hovering = null;
-        m_hoveringCreature = null;
         Vector3 origin = GameCamera.instance != null ? GameCamera.instance.transform.position : GetEyePoint();
         int mask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "item", "character", "character_net",
             "character_noenv", "vehicle", "terrain");
@@ -151,15 +143,12 @@ public partial class Player : Humanoid
             if (hit.collider != null && !hit.collider.transform.IsChildOf(transform) && (!found || hit.distance < best.distance)) { best = hit; found = true; }
         if (!found) return;
         GameObject go = Projectile.FindHitObject(best.collider);
-        m_hoveringCreature = go != null ? go.GetComponent<Character>() : null;
-        if (m_hoveringCreature != null && EnemyHud.instance != null && !m_hoveringCreature.IsPlayer() &&
-            Vector3.Distance(transform.position, m_hoveringCreature.transform.position) <= EnemyHud.instance.m_maxShowDistance)
-            EnemyHud.instance.ShowHud(m_hoveringCreature);
+        Character creature = go != null ? go.GetComponent<Character>() : null;
+        if (creature != null && EnemyHud.instance != null && !creature.IsPlayer() &&
+            Vector3.Distance(transform.position, creature.transform.position) <= EnemyHud.instance.m_maxShowDistance)
+            EnemyHud.instance.ShowHud(creature);
         if (Vector3.Distance(GetEyePoint(), best.point) <= m_maxInteractDistance) m_hovering = go;
     }
-
-    public GameObject GetHoverObject() => m_hovering;
-    public Character GetHoverCreature() => m_hoveringCreature;
 
     // Use on what is looked at: a container opens, a turret is loaded, an item is picked up.
     public void Interact(GameObject go, bool hold, bool alt)
@@ -193,7 +182,6 @@ public partial class Player : Humanoid
     public void SetPVP(bool enabled) { m_pvp = enabled; if (m_nview != null && m_nview.IsValid()) m_nview.GetZDO().Set("pvp", enabled); }
     public bool InInterior() => transform.position.y > 3000f;
     public override bool IsCrouching() => m_crouchToggled && !IsDead();
-    public override bool IsBlocking() => m_blocking && !InAttack();
     public bool IsTeleporting() => m_teleporting;
     public bool InCutscene() => false;
     public bool TakeInput() => !IsDead() && !InventoryGui.IsVisible() && !Menu.IsVisible() && !Minimap.IsOpen();
@@ -233,10 +221,10 @@ public partial class Player : Humanoid
         return level;
     }
 
-    // Seen by creatures: halved when crouching, and less in the dark.
+    // Seen by creatures: halved when crouching.
     public float GetStealthFactor()
     {
-        float factor = (IsCrouching() ? 0.5f : 1f) * Mathf.Lerp(0.5f, 1f, Mathf.Clamp01(m_lightFactor));
+        float factor = IsCrouching() ? 0.5f : 1f;
         if (m_moveDir.sqrMagnitude > 0f && m_run && !IsCrouching()) factor *= 1.5f;
         float stealth = factor;
         m_seman?.ModifyStealth(factor, ref stealth);
@@ -257,7 +245,6 @@ public partial class Player : Humanoid
 
     public void OnSpawned(bool spawnValkyrie)
     {
-        m_lastSpawnTime = Time.time;
         m_teleporting = false;
     }
 

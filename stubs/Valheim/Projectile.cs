@@ -6,7 +6,6 @@ using UnityEngine;
 public partial interface IProjectile
 {
     void Setup(Character owner, Vector3 velocity, float hitNoise, HitData hitData, ItemDrop.ItemData item, ItemDrop.ItemData ammo);
-    string GetTooltipString(int itemQuality);
 }
 
 public partial class Projectile : MonoBehaviour, IProjectile
@@ -19,11 +18,7 @@ public partial class Projectile : MonoBehaviour, IProjectile
     public float m_backstabBonus = 1f;
     public int m_statusEffectHash;
     public float m_gravity = 5f;
-    public float m_rayRadius;
     public float m_ttl = 4f;
-    public EffectList m_hitEffects = new EffectList();
-    public EffectList m_hitWaterEffects = new EffectList();
-    public GameObject m_spawnOnHit;
     public Vector3 m_vel = Vector3.zero;
     public Character m_owner;
     public ItemDrop.ItemData m_weapon;
@@ -33,8 +28,6 @@ public partial class Projectile : MonoBehaviour, IProjectile
     public bool m_haveStarted;
     public float m_time;
     public ZNetView m_nview;
-    public Collider m_hitCollider;
-    public Vector3 m_hitPoint;
 
     public static int RayMask => s_rayMask != 0 ? s_rayMask : s_rayMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain",
         "vehicle", "character", "character_net", "character_ghost", "hitbox", "character_noenv");
@@ -60,9 +53,6 @@ public partial class Projectile : MonoBehaviour, IProjectile
         m_time = 0f;
         if (velocity.sqrMagnitude > 0.01f) transform.rotation = Quaternion.LookRotation(velocity, Vector3.up);
     }
-
-    public string GetTooltipString(int itemQuality) =>
-        m_damage.HaveDamage() ? "Damage: " + m_damage : "";
 
     public void Update()
     {
@@ -90,7 +80,7 @@ public partial class Projectile : MonoBehaviour, IProjectile
     {
         best = default;
         bool found = false;
-        foreach (RaycastHit hit in Physics.RaycastAll(from, dir, length + m_rayRadius, RayMask, QueryTriggerInteraction.Ignore))
+        foreach (RaycastHit hit in Physics.RaycastAll(from, dir, length, RayMask, QueryTriggerInteraction.Ignore))
         {
             Collider collider = hit.collider;
             if (collider == null || collider.transform.IsChildOf(transform)) continue;
@@ -106,8 +96,6 @@ public partial class Projectile : MonoBehaviour, IProjectile
     {
         if (m_didHit) return;
         m_didHit = true;
-        m_hitCollider = collider;
-        m_hitPoint = hitPoint;
         GameObject hitObject = collider != null ? FindHitObject(collider) : null;
         IDestructible destructible = hitObject != null ? hitObject.GetComponent<IDestructible>() : null;
         if (destructible != null)
@@ -123,9 +111,6 @@ public partial class Projectile : MonoBehaviour, IProjectile
             if (m_owner != null && !hit.HaveAttacker()) hit.SetAttacker(m_owner);
             destructible.Damage(hit);
         }
-        if (water) m_hitWaterEffects.Create(hitPoint, Quaternion.identity);
-        else m_hitEffects.Create(hitPoint, Quaternion.identity);
-        if (m_spawnOnHit != null) Instantiate(m_spawnOnHit, hitPoint, Quaternion.identity);
         if (m_hitNoise > 0f) BaseAI.DoProjectileHitNoise(hitPoint, m_hitNoise, m_owner);
         Remove();
     }

@@ -1,24 +1,14 @@
 // Stand-in for the game's Turret (not the real game): a placed shooter loaded with ammo. Each frame its owner picks a
 // target (UpdateTarget, shared through "RPC_SetTarget"), it turns toward the target at m_turnRate and, once aimed within
 // m_shootWhenAimDiff and off cooldown, calls ShootProjectile. Players load it by Interact or UseItem.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 public partial class Turret : MonoBehaviour
 {
-    [Serializable]
-    public partial class AmmoType
-    {
-        public ItemDrop m_ammo;
-        public GameObject m_visual;
-    }
-
     public const string AmmoKey = "ammo";
 
     public string m_name = "Turret";
-    public GameObject m_turretBody;
-    public GameObject m_turretNeck;
     public Transform m_eye;
     public float m_turnRate = 45f;
     public float m_horizontalAngle = 50f;
@@ -26,22 +16,16 @@ public partial class Turret : MonoBehaviour
     public float m_attackCooldown = 1f;
     public float m_hitNoise = 10f;
     public float m_shootWhenAimDiff = 0.9f;
-    public float m_predictionModifier = 1f;
     public float m_updateTargetIntervalNear = 1f;
     public float m_updateTargetIntervalFar = 10f;
     public int m_maxAmmo = 40;
     public string m_ammoType = "$ammo_arrows";
-    public List<AmmoType> m_allowedAmmo = new List<AmmoType>();
     public bool m_targetPlayers;
     public bool m_targetTamed = true;
     public bool m_targetEnemies = true;
-    public ItemDrop m_defaultAmmo;
     public EffectList m_shootEffect = new EffectList();
-    public EffectList m_addAmmoEffect = new EffectList();
-    public EffectList m_reloadEffect = new EffectList();
     public EffectList m_newTargetEffect = new EffectList();
     public EffectList m_lostTargetEffect = new EffectList();
-    public EffectList m_setTargetEffect = new EffectList();
     public CircleProjector m_marker;
 
     public ZNetView m_nview;
@@ -51,7 +35,6 @@ public partial class Turret : MonoBehaviour
     public float m_updateTargetTimer;
     public float m_lastUseTime = -9999f;
     public ItemDrop.ItemData m_lastAmmo;
-    public GameObject m_lastProjectile;
 
     public void Awake()
     {
@@ -62,8 +45,6 @@ public partial class Turret : MonoBehaviour
         m_nview.Register<ZDOID>("RPC_SetTarget", RPC_SetTarget);
         m_nview.Register<string>("RPC_AddAmmo", RPC_AddAmmo);
         m_nview.Register("RPC_UseAmmo", RPC_UseAmmo);
-        if (m_defaultAmmo != null && m_nview.IsOwner() && GetAmmo() == 0 && m_nview.GetZDO().GetString(ZDOVars.s_ammoType, "") == "")
-            m_nview.GetZDO().Set(ZDOVars.s_ammoType, Utils.GetPrefabName(m_defaultAmmo.gameObject));
     }
 
     public void Update()
@@ -116,32 +97,23 @@ public partial class Turret : MonoBehaviour
         GameObject go = character != ZDOID.None && ZNetScene.instance != null ? ZNetScene.instance.FindInstance(character) : null;
         m_target = go != null ? go.GetComponent<Character>() : null;
         m_haveTarget = m_target != null;
-        if (m_haveTarget) m_setTargetEffect.Create(transform.position, transform.rotation);
     }
 
-    // Turns the aiming part (the neck or body if the prefab has them, else the turret itself) toward where the target
-    // will be when a shot of the loaded ammo's speed arrives.
+    // Turns the turret toward where the target will be when a shot of the loaded ammo's speed arrives.
     public void UpdateTurretRotation(float dt)
     {
-        Transform aimer = m_turretNeck != null ? m_turretNeck.transform : m_turretBody != null ? m_turretBody.transform : transform;
         if (!m_haveTarget || m_target == null) { m_aimDiffToTarget = -1f; return; }
         Vector3 targetPoint = m_target.GetCenterPoint();
         float speed = m_lastAmmo?.m_shared?.m_attack != null ? Mathf.Max(1f, m_lastAmmo.m_shared.m_attack.m_projectileVel) : 0f;
         if (speed > 0f)
         {
             float time = Vector3.Distance(m_eye.position, targetPoint) / speed;
-            targetPoint += m_target.GetVelocity() * (time * m_predictionModifier);
+            targetPoint += m_target.GetVelocity() * time;
         }
         Vector3 to = targetPoint - m_eye.position;
         if (to.sqrMagnitude < 0.0001f) return;
         Quaternion wanted = Quaternion.LookRotation(to.normalized, Vector3.up);
-        if (m_horizontalAngle < 180f)
-        {
-            Vector3 baseForward = transform.parent != null ? transform.parent.forward : Vector3.forward;
-            float yaw = Mathf.DeltaAngle(Mathf.Atan2(baseForward.x, baseForward.z) * Mathf.Rad2Deg, wanted.eulerAngles.y);
-            if (Mathf.Abs(yaw) > m_horizontalAngle && aimer != transform) return;
-        }
-        aimer.rotation = Quaternion.RotateTowards(aimer.rotation, wanted, m_turnRate * dt);
+        transform.rotation = Quaternion.RotateTowards(transform.rotation, wanted, m_turnRate * dt);
         m_aimDiffToTarget = Vector3.Dot(m_eye.forward, to.normalized);
     }
 
@@ -161,7 +133,7 @@ public partial class Turret : MonoBehaviour
     {
         string name = GetAmmoType();
         GameObject prefab = name.Length > 0 && ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(name) : null;
-        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : m_defaultAmmo;
+        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
         return drop != null ? drop.m_itemData : null;
     }
 
@@ -178,7 +150,6 @@ public partial class Turret : MonoBehaviour
         var hit = new HitData { m_damage = ammo.GetDamage(), m_pushForce = ammo.m_shared.m_attackForce, m_ranged = true, m_hitType = HitData.HitType.Turret,
             m_skill = ammo.m_shared.m_skillType, m_point = m_eye.position, m_dir = dir, m_toolTier = (short)ammo.m_shared.m_toolTier };
         go.GetComponent<IProjectile>()?.Setup(null, dir * Mathf.Max(1f, attack.m_projectileVel), m_hitNoise, hit, null, ammo);
-        m_lastProjectile = go;
         m_lastAmmo = ammo;
         m_nview.InvokeRPC("RPC_UseAmmo");
     }
@@ -192,16 +163,10 @@ public partial class Turret : MonoBehaviour
 
     public bool IsItemAllowed(string itemName)
     {
-        if (m_allowedAmmo == null || m_allowedAmmo.Count == 0)
-        {
-            GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(itemName) : null;
-            ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-            ItemDrop.ItemData.ItemType type = drop != null ? drop.m_itemData.m_shared.m_itemType : ItemDrop.ItemData.ItemType.None;
-            return (type == ItemDrop.ItemData.ItemType.Ammo || type == ItemDrop.ItemData.ItemType.AmmoNonEquipable) && drop.m_itemData.m_shared.m_ammoType == m_ammoType;
-        }
-        foreach (AmmoType type in m_allowedAmmo)
-            if (type?.m_ammo != null && Utils.GetPrefabName(type.m_ammo.gameObject) == itemName) return true;
-        return false;
+        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(itemName) : null;
+        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
+        ItemDrop.ItemData.ItemType type = drop != null ? drop.m_itemData.m_shared.m_itemType : ItemDrop.ItemData.ItemType.None;
+        return (type == ItemDrop.ItemData.ItemType.Ammo || type == ItemDrop.ItemData.ItemType.AmmoNonEquipable) && drop.m_itemData.m_shared.m_ammoType == m_ammoType;
     }
 
     public void RPC_AddAmmo(long sender, string name)
@@ -211,7 +176,6 @@ public partial class Turret : MonoBehaviour
         if (zdo.GetString(ZDOVars.s_ammoType, "") != name) zdo.Set(AmmoKey, 0);
         zdo.Set(ZDOVars.s_ammoType, name);
         zdo.Set(AmmoKey, Mathf.Min(m_maxAmmo, GetAmmo() + 1));
-        m_addAmmoEffect.Create(transform.position, transform.rotation);
     }
 
     public bool UseItem(Humanoid user, ItemDrop.ItemData item)

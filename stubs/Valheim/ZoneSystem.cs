@@ -6,7 +6,6 @@ public partial class ZoneSystem : MonoBehaviour
 {
     public static ZoneSystem instance;
 
-    public float m_waterLevel = -30f;
     public float m_groundSize = 4000f;
     public GameObject m_ground;
 
@@ -28,32 +27,8 @@ public partial class ZoneSystem : MonoBehaviour
 
     public float GetGroundHeight(Vector3 p)
     {
-        return GetGroundHeight(p, out float height) ? height : 0f;
-    }
-
-    public bool GetGroundHeight(Vector3 p, out float height)
-    {
         if (Physics.Raycast(new Vector3(p.x, 10000f, p.z), Vector3.down, out RaycastHit hit, 20000f, TerrainMask, QueryTriggerInteraction.Ignore))
-        {
-            height = hit.point.y;
-            return true;
-        }
-        height = 0f;
-        return false;
+            return hit.point.y;
+        return 0f;
     }
-
-    public bool GetSolidHeight(Vector3 p, out float height, int heightMargin = 1000)
-    {
-        int mask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain");
-        if (Physics.Raycast(new Vector3(p.x, p.y + heightMargin, p.z), Vector3.down, out RaycastHit hit, heightMargin * 2f, mask, QueryTriggerInteraction.Ignore))
-        {
-            height = hit.point.y;
-            return true;
-        }
-        height = GetGroundHeight(p);
-        return false;
-    }
-
-    public bool IsZoneLoaded(Vector3 point) => true;
-    public bool IsBlocked(Vector3 p) => false;
 }
