@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle (not the real engine): reads the placeholder bundle's plain text form, one asset a
 // line ('#' comments, blank lines ignored): "GameObject <name> [Component ...]" (deeper indent = child of the line above
-// with less indent), "Sprite <name>", or any other UnityEngine.Object type name with a name. Prefabs are assets (IsAsset).
+// with less indent), or "Sprite <name>". Prefabs are assets (IsAsset).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,30 +13,17 @@ namespace UnityEngine
         private static readonly List<AssetBundle> s_loaded = new List<AssetBundle>();
         private readonly List<Object> m_assets = new List<Object>();
 
-        public static AssetBundle LoadFromMemory(byte[] binary) => binary == null ? null : Parse(Encoding.UTF8.GetString(binary), "");
         public static AssetBundle LoadFromStream(Stream stream)
         {
             if (stream == null) return null;
-            using (var reader = new StreamReader(stream, Encoding.UTF8, true, 4096, true)) return Parse(reader.ReadToEnd(), "");
-        }
-        public static AssetBundle LoadFromFile(string path)
-        {
-            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            return Parse(File.ReadAllText(path), Path.GetFileName(path));
+            using (var reader = new StreamReader(stream, Encoding.UTF8, true, 4096, true)) return Parse(reader.ReadToEnd());
         }
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
         {
             lock (s_loaded) { s_loaded.RemoveAll(b => !b); return s_loaded.ToArray(); }
         }
 
-        public string[] GetAllAssetNames()
-        {
-            var names = new List<string>();
-            foreach (var a in m_assets) if (a) names.Add(a.name.ToLowerInvariant());
-            return names.ToArray();
-        }
         public bool Contains(string name) => Find(name, typeof(Object)) != null;
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
         public Object LoadAsset(string name, Type type)
         {
@@ -49,20 +36,11 @@ namespace UnityEngine
             foreach (var a in LoadAllAssets(typeof(T))) list.Add((T)a);
             return list.ToArray();
         }
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
         public Object[] LoadAllAssets(Type type)
         {
             var list = new List<Object>();
             foreach (var a in m_assets) { var o = As(a, type); if (o != null) list.Add(o); }
             return list.ToArray();
-        }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (var a in m_assets) Host.DestroyNow(a);
-            m_assets.Clear();
-            lock (s_loaded) s_loaded.Remove(this);
-            Host.DestroyNow(this);
         }
 
         private Object Find(string name, Type type)
@@ -86,9 +64,9 @@ namespace UnityEngine
             return null;
         }
 
-        private static AssetBundle Parse(string text, string bundleName)
+        private static AssetBundle Parse(string text)
         {
-            var bundle = new AssetBundle { name = bundleName };
+            var bundle = new AssetBundle();
             var stack = new List<KeyValuePair<int, GameObject>>();
             int lineNo = 0;
             foreach (var raw in text.Replace("\r", "").Split('\n'))
@@ -122,7 +100,7 @@ namespace UnityEngine
                     }
                     for (int i = 2; i < parts.Length; i++)
                     {
-                        var t = ResolveComponent(parts[i]);
+                        var t = ResolveType(parts[i], typeof(Component));
                         if (t == null) Debug.LogWarning("AssetBundle text line " + lineNo + ": unknown component " + parts[i]);
                         else go.AddComponent(t);
                     }
@@ -138,19 +116,11 @@ namespace UnityEngine
                     bundle.m_assets.Add(sprite);
                     continue;
                 }
-                var type = ResolveType(kind, typeof(Object));
-                Object asset = null;
-                try { if (type != null && !typeof(Component).IsAssignableFrom(type)) asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true); }
-                catch (Exception) { asset = null; }
-                if (asset == null) { Debug.LogWarning("AssetBundle text line " + lineNo + ": cannot make a " + kind); continue; }
-                asset.name = assetName;
-                bundle.m_assets.Add(asset);
+                Debug.LogWarning("AssetBundle text line " + lineNo + ": cannot make a " + kind);
             }
             lock (s_loaded) s_loaded.Add(bundle);
             return bundle;
         }
-
-        public static Type ResolveComponent(string name) => ResolveType(name, typeof(Component));
 
         private static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public partial class GameObject : Object
     {
         internal readonly List<Component> m_components = new List<Component>();
@@ -15,7 +13,6 @@ namespace UnityEngine
         internal bool m_dontDestroyOnLoad;
         private int m_layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, false, components) { }
 
@@ -33,7 +30,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public int layer { get => m_layer; set => m_layer = value < 0 || value > 31 ? 0 : value; }
         public string tag { get; set; } = "Untagged";
         public bool CompareTag(string tag) => this.tag == tag;
@@ -48,7 +44,6 @@ namespace UnityEngine
             }
         }
         public bool IsAsset => m_transform.root.m_gameObject.m_isAsset;
-        public bool IsDontDestroyOnLoad => m_transform.root.m_gameObject.m_dontDestroyOnLoad;
 
         public void SetActive(bool value)
         {
@@ -61,8 +56,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (m_destroyed || componentType == null) return null;
-            if (componentType == typeof(Transform)) return m_transform;
-            if (componentType == typeof(RectTransform)) return Host.MakeRectTransform(this);
             if (componentType.IsAbstract || !typeof(Component).IsAssignableFrom(componentType))
             {
                 Debug.LogError("AddComponent asking for invalid type " + componentType);
@@ -73,9 +66,6 @@ namespace UnityEngine
                 Debug.LogWarning("Can't add component '" + componentType.Name + "' to " + name + " because such a component is already added");
                 return null;
             }
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
             m_components.Add(c);
@@ -93,46 +83,19 @@ namespace UnityEngine
             foreach (var c in m_components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_components) if (c.GetType().Name == type || c.GetType().FullName == type) return c;
-            return null;
-        }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
-        public T[] GetComponents<T>() => Collect<T>(false, true, false).ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(Collect<T>(false, true, false)); }
-        public Component[] GetComponents(Type type) => CollectType(type, false, true, false).ToArray();
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var l = Collect<T>(true, includeInactive, false);
             return l.Count > 0 ? l[0] : default;
         }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            var l = CollectType(type, true, includeInactive, false);
-            return l.Count > 0 ? l[0] : null;
-        }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Collect<T>(true, includeInactive, false).ToArray();
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(Collect<T>(true, includeInactive, false)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => CollectType(type, true, includeInactive, false).ToArray();
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             var l = Collect<T>(false, includeInactive, true);
             return l.Count > 0 ? l[0] : default;
         }
-        public Component GetComponentInParent(Type type, bool includeInactive = false)
-        {
-            var l = CollectType(type, false, includeInactive, true);
-            return l.Count > 0 ? l[0] : null;
-        }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => Collect<T>(false, includeInactive, true).ToArray();
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(Collect<T>(false, includeInactive, true)); }
 
         private List<T> Collect<T>(bool children, bool includeInactive, bool parents)
         {
@@ -160,14 +123,7 @@ namespace UnityEngine
                 for (var t = m_transform; t != null; t = t.m_parent)
                     if (includeInactive || t.m_gameObject.activeInHierarchy) Take(t.m_gameObject);
             }
-            else Take(this);
             return result;
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in m_components.ToArray())
-                if (c is MonoBehaviour mb) Host.SendMessage(mb, methodName, value);
         }
 
         public static GameObject Find(string name)
@@ -181,11 +137,6 @@ namespace UnityEngine
             string p = go.name;
             for (var t = go.transform.parent; t != null; t = t.parent) p = t.name + "/" + p;
             return p;
-        }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var go in Host.AllGameObjects()) if (!go.IsAsset && go.activeInHierarchy && go.tag == tag) return go;
-            return null;
         }
     }
 }

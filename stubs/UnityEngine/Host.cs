@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop (not the real engine): the host's driving calls (Step, Run, Reset, NewPrefab,
-// RunOnMainThread) plus the object registry, lifecycle messages, coroutines, Invoke, Destroy and Instantiate behind them.
+// RunOnMainThread) plus the object registry, lifecycle messages, coroutines, Destroy and Instantiate behind them.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -18,17 +18,13 @@ namespace UnityEngine
         internal static readonly List<Collider> s_colliders = new List<Collider>();
         private static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
         private static readonly ConcurrentQueue<Action> s_mainThread = new ConcurrentQueue<Action>();
         private static readonly ConcurrentDictionary<string, MethodInfo> s_messages = new ConcurrentDictionary<string, MethodInfo>();
         private static readonly ConcurrentDictionary<Type, FieldInfo[]> s_fields = new ConcurrentDictionary<Type, FieldInfo[]>();
         private static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        private sealed class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Due; public float Repeat; public bool Done; }
-
         // Exceptions thrown by lifecycle messages, coroutines and queued work (Unity logs them and carries on).
         public static readonly List<Exception> Errors = new List<Exception>();
-        public static int Frame => Time.frameCount;
 
         // ---- host driving calls ----
 
@@ -38,7 +34,7 @@ namespace UnityEngine
             Time.s_frameCount++;
             Time.s_unscaledDeltaTime = dt;
             Time.s_unscaledTime += dt;
-            Time.s_deltaTime = dt * Time.timeScale;
+            Time.s_deltaTime = dt;
             Time.s_time += Time.s_deltaTime;
             Input.NextFrame();
             Compact();
@@ -47,31 +43,17 @@ namespace UnityEngine
             {
                 if (!m.m_live || m.m_started || m.m_destroyed) continue;
                 m.m_started = true;
-                if (Message(m, "Start") is IEnumerator e) StartCoroutine(m, e, "Start");
-            }
-
-            while (Time.fixedDeltaTime > 0f && Time.s_fixedTime + Time.fixedDeltaTime <= Time.s_time + 1E-05f)
-            {
-                Time.s_fixedTime += Time.fixedDeltaTime;
-                Time.inFixedTimeStep = true;
-                try
-                {
-                    Broadcast("FixedUpdate");
-                    ResumeCoroutines(c => c.m_wait is WaitForFixedUpdate);
-                }
-                finally { Time.inFixedTimeStep = false; }
+                if (Message(m, "Start") is IEnumerator e) StartCoroutine(m, e);
             }
 
             Broadcast("Update");
-            RunInvokes();
-            ResumeCoroutines(c => !(c.m_wait is WaitForFixedUpdate) && !(c.m_wait is WaitForEndOfFrame) && Ready(c));
+            ResumeCoroutines(Ready);
             Broadcast("LateUpdate");
 
             GUI.BeginPass();
             Event.current = new Event { type = EventType.Repaint };
             try { Broadcast("OnGUI"); }
             finally { Event.current = null; }
-            ResumeCoroutines(c => c.m_wait is WaitForEndOfFrame);
 
             RunDestroyQueue();
             while (s_mainThread.TryDequeue(out var action)) Guard(action);
@@ -88,7 +70,6 @@ namespace UnityEngine
             foreach (var go in s_objects.ToArray())
                 if (Object.Alive(go) && go.transform.m_parent == null && !go.m_isAsset && !go.m_dontDestroyOnLoad) DestroyNow(go);
             RunDestroyQueue();
-            Time.s_levelStart = Time.s_time;
             GUI.Drawn.Clear();
             Compact();
         }
@@ -143,7 +124,6 @@ namespace UnityEngine
             s_monos.RemoveAll(m => m.m_destroyed);
             s_colliders.RemoveAll(c => c.m_destroyed);
             s_coroutines.RemoveAll(c => c.m_done);
-            s_invokes.RemoveAll(i => i.Done);
             if (Time.frameCount % 600 == 0) lock (s_loose) s_loose.RemoveAll(w => !w.TryGetTarget(out var o) || o.m_destroyed);
         }
 
@@ -205,14 +185,6 @@ namespace UnityEngine
             });
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-                foreach (var m in t.GetMethods(InstanceAll))
-                    if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition) return m;
-            return null;
-        }
-
         // Calls a lifecycle message found by name (any access, base classes too); exceptions are logged as Unity does.
         public static object Message(Object target, string name)
         {
@@ -221,14 +193,6 @@ namespace UnityEngine
             try { return m.Invoke(target, null); }
             catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
             return null;
-        }
-
-        internal static void SendMessage(MonoBehaviour target, string name, object value)
-        {
-            var m = FindMethod(target.GetType(), name);
-            if (m == null) return;
-            try { m.Invoke(target, m.GetParameters().Length == 1 ? new[] { value } : null); }
-            catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
         }
 
         private static void Guard(Action a)
@@ -243,9 +207,9 @@ namespace UnityEngine
             Debug.LogException(e);
         }
 
-        // ---- coroutines and Invoke ----
+        // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (owner.m_gameObject == null || !owner.m_gameObject.activeInHierarchy || owner.m_gameObject.IsAsset || owner.m_destroyed)
@@ -253,7 +217,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { m_owner = owner, m_root = routine, m_method = method };
+            var c = new Coroutine { m_owner = owner };
             c.m_stack.Push(routine);
             s_coroutines.Add(c);
             Advance(c);
@@ -310,27 +274,6 @@ namespace UnityEngine
             foreach (var c in s_coroutines) if (c.m_owner == (object)owner && match(c)) c.m_done = true;
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-            => s_invokes.Add(new InvokeEntry { Owner = owner, Method = method, Due = Time.time + time, Repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            foreach (var i in s_invokes) if (i.Owner == (object)owner && (method == null || i.Method == method)) i.Done = true;
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-            => s_invokes.Exists(i => !i.Done && i.Owner == (object)owner && (method == null || i.Method == method));
-
-        private static void RunInvokes()
-        {
-            foreach (var i in s_invokes.ToArray())
-            {
-                if (i.Done) continue;
-                if (i.Owner.m_destroyed) { i.Done = true; continue; }
-                if (i.Due > Time.time + 1E-05f || !i.Owner.m_gameObject.activeInHierarchy) continue;
-                if (i.Repeat > 0f) i.Due += i.Repeat; else i.Done = true;
-                SendMessage(i.Owner, i.Method, null);
-            }
-        }
-
         // ---- destroy ----
 
         internal static void QueueDestroy(Object obj, float due) { lock (s_destroyQueue) s_destroyQueue.Add(new KeyValuePair<Object, float>(obj, due)); }
@@ -383,7 +326,6 @@ namespace UnityEngine
             {
                 if (c.m_awoken) Message(c, "OnDestroy");
                 StopCoroutines(mb, x => true);
-                CancelInvoke(mb, null);
             }
         }
 
@@ -406,45 +348,13 @@ namespace UnityEngine
             }
         }
 
-        // ---- components that replace the Transform ----
-
-        internal static RectTransform MakeRectTransform(GameObject go)
-        {
-            if (go.m_transform is RectTransform existing) return existing;
-            var old = go.m_transform;
-            var rt = new RectTransform { m_gameObject = go, m_localPosition = old.m_localPosition, m_localRotation = old.m_localRotation, m_localScale = old.m_localScale };
-            rt.m_parent = old.m_parent;
-            if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = rt;
-            foreach (var ch in old.m_children) { ch.m_parent = rt; rt.m_children.Add(ch); }
-            go.m_components[go.m_components.IndexOf(old)] = rt;
-            go.m_transform = rt;
-            old.m_destroyed = true;
-            rt.m_awoken = old.m_awoken;
-            rt.m_live = old.m_live;
-            return rt;
-        }
-
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(new RefEq());
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-            if (src == null)
-            {
-                var copy = (Object)s_memberwiseClone.Invoke(original, null);
-                copy.m_instanceId = 0;
-                copy.EnsureId();
-                copy.m_destroying = false;
-                map[original] = copy;
-                CopyFields(original, copy, map, typeof(Object));
-                copy.name = original.name + "(Clone)";
-                RegisterLoose(copy);
-                if (copy is ScriptableObject) { Message(copy, "Awake"); Message(copy, "OnEnable"); }
-                return copy;
-            }
-
             var comps = new List<KeyValuePair<Component, Component>>();
             GameObject Build(GameObject s, Transform parentCopy)
             {
@@ -452,7 +362,6 @@ namespace UnityEngine
                 if (parentCopy != null) { g.m_transform.m_parent = parentCopy; parentCopy.m_children.Add(g.m_transform); g.m_isAsset = false; }
                 g.layer = s.layer;
                 g.tag = s.tag;
-                g.hideFlags = s.hideFlags;
                 g.m_activeSelf = s.m_activeSelf;
                 var st = s.m_transform;
                 g.m_transform.m_localPosition = st.m_localPosition;
@@ -481,7 +390,7 @@ namespace UnityEngine
 
             root.name = src.name + "(Clone)";
             var rt = root.m_transform;
-            bool useWorld = position != null || parent == null || worldPositionStays;
+            bool useWorld = position != null || parent == null;
             Vector3 wp = position ?? src.m_transform.position;
             Quaternion wr = position != null ? rotation ?? Quaternion.identity : src.m_transform.rotation;
             root.m_isAsset = false;

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine's Input and KeyCode (not the real engine): keys are held by the host, edges computed per frame.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -32,12 +31,9 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
-        private static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 
         // Host call: the keyboard. The new state is seen from the next Host.Step.
         public static void SetKey(KeyCode key, bool held) { lock (s_set) { if (held) s_set.Add(key); else s_set.Remove(key); } }
-        // Host call: an axis value (GetAxis returns 0 for axes never set).
-        public static void SetAxis(string axisName, float value) { s_axes[axisName] = value; }
 
         internal static void NextFrame()
         {
@@ -53,40 +49,13 @@ namespace UnityEngine
         }
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
-        public static bool anyKey => s_held.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
-        public static string inputString { get; set; } = "";
-        public static int touchCount => 0;
+        public static Vector2 mouseScrollDelta { get; }
 
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-        public static bool GetKey(string name) => GetKey(KeyFromName(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(KeyFromName(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
-
-        public static void ResetInputAxes()
-        {
-            lock (s_set) s_set.Clear();
-            s_held.Clear(); s_down.Clear(); s_up.Clear(); s_axes.Clear();
-        }
-
-        private static KeyCode KeyFromName(string name)
-        {
-            string n = name.Replace(" ", "");
-            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
-            if (n.StartsWith("[") && n.Length == 3 && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
-            if (n == "left shift" || n == "leftshift") return KeyCode.LeftShift;
-            return Enum.TryParse(n, true, out KeyCode k) ? k : throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
     }
 }

@@ -1,12 +1,9 @@
 // Stand-in for UnityEngine.Object (not the real engine): names, instance ids, destroyed-equals-null, Destroy, Instantiate.
-using System;
 using System.Collections.Generic;
 using System.Threading;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public partial class Object
     {
         private static int s_nextId;
@@ -24,8 +21,6 @@ namespace UnityEngine
         internal void EnsureId() { if (m_instanceId == 0) m_instanceId = Interlocked.Increment(ref s_nextId); }
 
         public virtual string name { get => m_name; set => m_name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_instanceId;
 
         internal static bool Alive(Object o) => (object)o != null && !o.m_destroyed;
 
@@ -52,9 +47,6 @@ namespace UnityEngine
             if ((object)obj == null || obj.m_destroyed) return;
             Host.QueueDestroy(obj, Time.time + t);
         }
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Host.DestroyNow(obj);
-        public static void DestroyObject(Object obj, float t = 0f) => Destroy(obj, t);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -62,28 +54,11 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.m_dontDestroyOnLoad = true;
         }
 
-        public static Object Instantiate(Object original) => Host.Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Host.Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Host.Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Host.Clone(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Host.Clone(original, parent, false, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Host.Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Host.Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Host.Clone(original, parent, false, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Host.Clone(original, null, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Host.Clone(original, parent, position, rotation);
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            foreach (var o in Host.FindObjects(typeof(T), includeInactive, false)) return (T)o;
-            return null;
-        }
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (var o in Host.FindObjects(type, false, false)) return o;
-            return null;
-        }
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
@@ -91,8 +66,5 @@ namespace UnityEngine
             foreach (var o in Host.FindObjects(typeof(T), includeInactive, false)) list.Add((T)o);
             return list.ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type) => Host.FindObjects(type, false, false).ToArray();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 }

@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine's physics queries (not the real engine): layers, colliders (sphere, axis-aligned box, capsule),
-// Rigidbody state, and ray / sphere queries over the colliders of active scene objects.
+// Rigidbody, and ray / sphere queries over the colliders of active scene objects.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public partial struct LayerMask
     {
@@ -19,10 +18,8 @@ namespace UnityEngine
                 "pathblocker", "viewblock", "character_net", "character_noenv", "vehicle", "smoke" };
             Array.Copy(n, s_names, n.Length);
         }
-        public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public int value => m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
         public static int NameToLayer(string layerName) => Array.IndexOf(s_names, layerName);
         public static int GetMask(params string[] layerNames)
         {
@@ -35,53 +32,39 @@ namespace UnityEngine
 
     public partial class Collider : Component
     {
-        private bool m_enabled = true;
-        public bool enabled { get => m_enabled; set => m_enabled = value; }
-        public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        internal bool Queryable(int layerMask, QueryTriggerInteraction q)
+        internal bool Queryable(int layerMask)
         {
-            if (m_destroyed || !m_enabled || m_gameObject == null || !m_gameObject.activeInHierarchy || m_gameObject.IsAsset) return false;
+            if (m_destroyed || m_gameObject == null || !m_gameObject.activeInHierarchy || m_gameObject.IsAsset) return false;
             if ((layerMask & (1 << m_gameObject.layer)) == 0) return false;
-            if (isTrigger && (q == QueryTriggerInteraction.Ignore || (q == QueryTriggerInteraction.UseGlobal && !Physics.queriesHitTriggers))) return false;
             return true;
         }
-        // Ray against the shape grown by `inflate` (for sphere casts). Rays starting inside report no hit, as in Unity.
-        internal virtual bool Cast(Vector3 origin, Vector3 dir, float inflate, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
+        // Ray against the shape. Rays starting inside report no hit, as in Unity.
+        internal virtual bool Cast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
         public virtual Vector3 ClosestPoint(Vector3 position) => position;
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            if (!Cast(ray.origin, ray.direction, 0f, out float d, out Vector3 n) || d > maxDistance) return false;
-            hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, m_Collider = this };
-            return true;
-        }
         internal static float MaxAbs(Vector3 v) => Math.Max(Math.Abs(v.x), Math.Max(Math.Abs(v.y), Math.Abs(v.z)));
     }
 
     public partial class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        public Vector3 WorldCenter => transform.TransformPoint(center);
+        public Vector3 WorldCenter => transform.position;
         public float WorldRadius => radius * MaxAbs(transform.lossyScale);
-        public override Bounds bounds => new Bounds(WorldCenter, Vector3.one * (2f * WorldRadius));
         public override Vector3 ClosestPoint(Vector3 position)
         {
             var d = position - WorldCenter;
             return d.magnitude <= WorldRadius ? position : WorldCenter + d.normalized * WorldRadius;
         }
-        internal override bool Cast(Vector3 origin, Vector3 dir, float inflate, out float distance, out Vector3 normal)
-            => Physics.RaySphere(origin, dir, WorldCenter, WorldRadius + inflate, out distance, out normal);
+        internal override bool Cast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
+            => Physics.RaySphere(origin, dir, WorldCenter, WorldRadius, out distance, out normal);
     }
 
     public partial class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        public override Bounds bounds
+        public Bounds bounds
         {
             get
             {
@@ -90,11 +73,10 @@ namespace UnityEngine
             }
         }
         public override Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        internal override bool Cast(Vector3 origin, Vector3 dir, float inflate, out float distance, out Vector3 normal)
+        internal override bool Cast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
         {
             var b = bounds;
-            var grow = Vector3.one * inflate;
-            return Physics.RayBox(origin, dir, b.min - grow, b.max + grow, out distance, out normal, false);
+            return Physics.RayBox(origin, dir, b.min, b.max, out distance, out normal);
         }
     }
 
@@ -103,30 +85,17 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
 
+        // The capsule runs along its local Y axis.
         public void Segment(out Vector3 a, out Vector3 b, out float r)
         {
             var s = transform.lossyScale;
-            var axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
-            float axisScale = Math.Abs(s[direction]);
-            float other = direction == 0 ? Math.Max(Math.Abs(s.y), Math.Abs(s.z)) : direction == 2 ? Math.Max(Math.Abs(s.x), Math.Abs(s.y)) : Math.Max(Math.Abs(s.x), Math.Abs(s.z));
-            r = radius * other;
-            float half = Math.Max(0f, height * axisScale * 0.5f - r);
+            r = radius * Math.Max(Math.Abs(s.x), Math.Abs(s.z));
+            float half = Math.Max(0f, height * Math.Abs(s.y) * 0.5f - r);
             var c = transform.TransformPoint(center);
-            var w = (transform.rotation * axis).normalized * half;
+            var w = (transform.rotation * Vector3.up).normalized * half;
             a = c - w;
             b = c + w;
-        }
-        public override Bounds bounds
-        {
-            get
-            {
-                Segment(out var a, out var b, out float r);
-                var bb = new Bounds(a, Vector3.one * (2f * r));
-                bb.Encapsulate(new Bounds(b, Vector3.one * (2f * r)));
-                return bb;
-            }
         }
         public override Vector3 ClosestPoint(Vector3 position)
         {
@@ -135,33 +104,15 @@ namespace UnityEngine
             var d = position - p;
             return d.magnitude <= r ? position : p + d.normalized * r;
         }
-        internal override bool Cast(Vector3 origin, Vector3 dir, float inflate, out float distance, out Vector3 normal)
+        internal override bool Cast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
         {
             Segment(out var a, out var b, out float r);
-            return Physics.RayCapsule(origin, dir, a, b, r + inflate, out distance, out normal);
+            return Physics.RayCapsule(origin, dir, a, b, r, out distance, out normal);
         }
     }
 
     public partial class Rigidbody : Component
     {
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public bool detectCollisions { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            if (isKinematic) return;
-            float m = Math.Max(mass, 1E-07f);
-            velocity += mode == ForceMode.Force ? force * (Time.fixedDeltaTime / m) : mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime : mode == ForceMode.Impulse ? force / m : force;
-        }
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
     }
 
     public partial struct RaycastHit
@@ -170,31 +121,24 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Collider collider { get => m_Collider; set => m_Collider = value; }
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
+        public Collider collider => m_Collider;
     }
 
     public static partial class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         private const float Inf = float.PositiveInfinity;
         private const QueryTriggerInteraction G = QueryTriggerInteraction.UseGlobal;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
         // ---- rays ----
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
             => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Closest(Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+            => Closest(Cast(origin, direction, maxDistance, layerMask), out hitInfo);
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            => Cast(origin, direction, maxDistance, layerMask).ToArray();
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Fill(Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction), results);
+            => Fill(Cast(origin, direction, maxDistance, layerMask), results);
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
             => Linecast(start, end, out _, layerMask, queryTriggerInteraction);
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
@@ -203,33 +147,28 @@ namespace UnityEngine
             return Raycast(start, d, out hitInfo, d.magnitude, layerMask, queryTriggerInteraction);
         }
 
-        // ---- sphere casts ----
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Closest(Cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         // ---- overlaps ----
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Overlap(InSphere(position, radius), layerMask, queryTriggerInteraction).ToArray();
+            => Overlap(InSphere(position, radius), layerMask).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Fill(Overlap(InSphere(position, radius), layerMask, queryTriggerInteraction), results);
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = G)
-            => Overlap(InSphere(position, radius), layerMask, queryTriggerInteraction).Count > 0;
+            => Fill(Overlap(InSphere(position, radius), layerMask), results);
         private static Func<Collider, bool> InSphere(Vector3 p, float r) => c => (c.ClosestPoint(p) - p).sqrMagnitude <= r * r;
-        private static List<Collider> Overlap(Func<Collider, bool> test, int layerMask, QueryTriggerInteraction q)
+        private static List<Collider> Overlap(Func<Collider, bool> test, int layerMask)
         {
             var list = new List<Collider>();
-            foreach (var c in Host.s_colliders.ToArray()) if (c.Queryable(layerMask, q) && test(c)) list.Add(c);
+            foreach (var c in Host.s_colliders.ToArray()) if (c.Queryable(layerMask) && test(c)) list.Add(c);
             return list;
         }
 
-        private static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        private static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             var dir = direction.normalized;
             if (dir.sqrMagnitude == 0f) return hits;
             foreach (var c in Host.s_colliders.ToArray())
             {
-                if (!c.Queryable(layerMask, q) || !c.Cast(origin, dir, radius, out float d, out Vector3 n) || d > maxDistance) continue;
-                hits.Add(new RaycastHit { point = origin + dir * d - n * radius, normal = n, distance = d, m_Collider = c });
+                if (!c.Queryable(layerMask) || !c.Cast(origin, dir, out float d, out Vector3 n) || d > maxDistance) continue;
+                hits.Add(new RaycastHit { point = origin + dir * d, normal = n, distance = d, m_Collider = c });
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
@@ -262,7 +201,7 @@ namespace UnityEngine
             return true;
         }
 
-        internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t, out Vector3 n, bool insideHits)
+        internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t, out Vector3 n)
         {
             t = 0f; n = Vector3.zero;
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
@@ -280,13 +219,7 @@ namespace UnityEngine
                 if (t2 < tmax) tmax = t2;
                 if (tmin > tmax) return false;
             }
-            if (tmax < 0f) return false;
-            if (tmin < 0f)
-            {
-                if (!insideHits) return false;
-                t = 0f;
-                return true;
-            }
+            if (tmax < 0f || tmin < 0f) return false;
             t = tmin;
             var nn = Vector3.zero;
             if (axis >= 0) nn[axis] = d[axis] > 0f ? -1f : 1f;
