@@ -171,7 +171,7 @@ public class QuiverTests : IDisposable
         ItemDrop.ItemData wood = Put(quiver, Wood, 10, 2, 0), one = Put(quiver, Flint, 1, 1, 0), flint = Put(quiver, Flint, 5, 0, 0);
         Shoot();
         Assert.Equal(4, flint.m_stack);
-        Assert.Contains(MessageHud.instance.m_log, message => message.m_text == "Selected arrow: $item_arrow_flint");
+        Assert.Contains(MessageHud.instance.m_log, message => message.m_text == "Selected arrow: Flint arrow");
         Assert.True(quiver.TryToggleAmmoSelection(wood, out _));
         Shoot();
         Assert.Equal(9, wood.m_stack);
@@ -192,7 +192,7 @@ public class QuiverTests : IDisposable
         // Back from no selection gives the last kind; one stack a kind, the first in grid order.
         Assert.Equal(new[] { "ArrowWood1", "ArrowFlint0", "ArrowWood1", "ArrowFlint0" },
             new[] { true, false, false, true }.Select(shift => { Press(shift); return Selected(quiver); }).ToArray());
-        Assert.Equal("Selected arrow: $item_arrow_flint", LastMessage);
+        Assert.Equal("Selected arrow: Flint arrow", LastMessage);
 
         Input.SetKey(KeyCode.Mouse0, true);
         Host.Step(1f / 60f);
@@ -217,7 +217,7 @@ public class QuiverTests : IDisposable
         GameScene.Spawn(Wood, near, Quaternion.identity).GetComponent<ItemDrop>().SetStack(12);
         Host.Run(2f);
         Assert.Equal(12, Count(quiver.Inventory, Wood));
-        Assert.Contains(MessageHud.instance.m_log, message => message.m_text == "$msg_added $item_arrow_wood" && message.m_amount == 12);
+        Assert.Contains(MessageHud.instance.m_log, message => message.m_text == "Added Wood arrow" && message.m_amount == 12);
 
         // Two cells freed: a knife, and an arrow with collecting off, go to the inventory.
         inventory.RemoveItem(inventory.GetItemAt(7, 3));

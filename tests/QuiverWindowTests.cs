@@ -183,7 +183,7 @@ public class QuiverWindowTests
             player.Interact(chest, false, false);
             Host.Step(1f / 60f);
             Assert.False(QuiverContainerGui.IsOpen());
-            Assert.Equal("$piece_chestwood", gui.m_containerName.text);
+            Assert.Equal("Chest", gui.m_containerName.text);
             Press(gui.m_takeAllButton);
             Assert.Equal(5, player.GetInventory().CountItems("$item_wood"));
 

@@ -164,7 +164,10 @@ public static partial class GameScene
         Item("BeltStrength", ItemDrop.ItemData.ItemType.Utility, "$item_beltstrength", 1, 1f, null);
 
         foreach (string name in Materials)
+        {
             Item(name, ItemDrop.ItemData.ItemType.Material, "$item_" + name.ToLowerInvariant(), 50, name.StartsWith("Trophy") ? 2f : 1f, null);
+            Localization.instance.AddWord("item_" + name.ToLowerInvariant(), System.Text.RegularExpressions.Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " "));
+        }
 
         s_netPrefabs.Add(Creature("Greyling", "$enemy_greyling", Character.Faction.ForestMonsters, 40f, true));
         s_netPrefabs.Add(Creature("Deer", "$enemy_deer", Character.Faction.AnimalsVeg, 10f, false));

@@ -1,5 +1,6 @@
 // Stand-in for the game's Localization (not the real game): words by key; Localize replaces each $token ('$' then
-// letters, digits or '_') by its word and leaves a token without a word as it is.
+// letters, digits or '_') by its word and leaves a token without a word as it is. Holds the
+// game's own English words for the stand-in content's tokens.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -11,6 +12,21 @@ public partial class Localization
     public static event Action OnLanguageChange;
 
     public Dictionary<string, string> m_translations = new Dictionary<string, string>(StringComparer.Ordinal);
+
+    // The game's own English words for the tokens of the stand-in game's content and messages.
+    public Localization()
+    {
+        string[] words =
+        {
+            "item_bow", "Crude bow", "item_arrow_wood", "Wood arrow", "item_arrow_flint", "Flint arrow", "item_knife_flint", "Flint knife",
+            "item_hammer", "Hammer", "item_chest_leather", "Leather tunic", "item_beltstrength", "Megingjord", "ammo_arrows", "arrows",
+            "piece_workbench", "Workbench", "piece_chestwood", "Chest", "enemy_greyling", "Greyling", "enemy_deer", "Deer",
+            "msg_added", "Added", "msg_outof", "Out of", "msg_noroom", "Not enough room", "msg_wontwork", "It won't work",
+            "msg_itsfull", "It's full", "msg_noammo", "No ammo", "inventory_takeall", "Take all", "inventory_stackall", "Place stacks",
+            "inventory_upgradetab", "Upgrade",
+        };
+        for (int i = 0; i < words.Length; i += 2) m_translations[words[i]] = words[i + 1];
+    }
 
     private static string Key(string word) => word != null && word.StartsWith("$") ? word.Substring(1) : word ?? "";
 
