@@ -19,7 +19,7 @@ public static class Ability
 
     public static Character Creature(string prefab, Vector3 at)
     {
-        Character c = GameScene.Spawn(prefab, at, Quaternion.identity).GetComponent<Character>();
+        Character c = StartedPlugin.Spawn(prefab, at, Quaternion.identity).GetComponent<Character>();
         c.SetMaxHealth(1000f);
         c.SetHealth(1000f);
         return c;
@@ -116,7 +116,7 @@ public class BarrageTests
             Character angryDeer = Creature("Deer", V(3, 5));
             angryDeer.GetBaseAI().m_aggravatable = true;
             Creature("Greyling", V(0, 7)).SetHealth(0f);
-            Character other = GameScene.Spawn("Player", V(1, 3), Quaternion.identity).GetComponent<Character>();
+            Character other = StartedPlugin.Spawn("Player", V(1, 3), Quaternion.identity).GetComponent<Character>();
             Assert.Equal(new[] { inside, angryDeer }.ToHashSet(), BarrageProjectiles.FindTargetsInArea(p, center, profile).ToHashSet());
             p.SetPVP(true);
             Assert.Contains(other, BarrageProjectiles.FindTargetsInArea(p, center, profile));

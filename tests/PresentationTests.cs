@@ -101,7 +101,7 @@ public class PresentationTests
         try
         {
             StartedPlugin.SpawnArcher(0);
-            Player remote = GameScene.Spawn("Player", new Vector3(3f, 0f, 0f), Quaternion.identity).GetComponent<Player>();
+            Player remote = StartedPlugin.Spawn("Player", new Vector3(3f, 0f, 0f), Quaternion.identity).GetComponent<Player>();
             ZDO zdo = remote.GetComponent<ZNetView>().GetZDO();
             zdo.SetOwner(424242L);
             zdo.Set("varcher_quiver_back_visual_prefab", "RDA_quiver_02");

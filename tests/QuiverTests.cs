@@ -214,7 +214,7 @@ public class QuiverTests : IDisposable
         Inventory inventory = player.GetInventory();
         while (inventory.HaveEmptySlot()) inventory.AddItem("KnifeFlint", 1, 1, 0, 0L, "");
         Vector3 near = player.transform.position + Vector3.forward;
-        GameScene.Spawn(Wood, near, Quaternion.identity).GetComponent<ItemDrop>().SetStack(12);
+        StartedPlugin.Spawn(Wood, near, Quaternion.identity).GetComponent<ItemDrop>().SetStack(12);
         Host.Run(2f);
         Assert.Equal(12, Count(quiver.Inventory, Wood));
         Assert.Contains(MessageHud.instance.m_log, message => message.m_text == "Added Wood arrow" && message.m_amount == 12);
@@ -222,10 +222,10 @@ public class QuiverTests : IDisposable
         // Two cells freed: a knife, and an arrow with collecting off, go to the inventory.
         inventory.RemoveItem(inventory.GetItemAt(7, 3));
         inventory.RemoveItem(inventory.GetItemAt(6, 3));
-        GameScene.Spawn("KnifeFlint", near, Quaternion.identity);
+        StartedPlugin.Spawn("KnifeFlint", near, Quaternion.identity);
         Host.Run(2f);
         Vikings_ArcherPlugin.CE_QuiverAutoCollect_Enabled.Value = false;
-        GameScene.Spawn(Flint, near, Quaternion.identity);
+        StartedPlugin.Spawn(Flint, near, Quaternion.identity);
         try { Host.Run(2f); }
         finally { Vikings_ArcherPlugin.CE_QuiverAutoCollect_Enabled.Value = true; }
         Assert.Equal((1, 29), (Count(inventory, Flint), Count(inventory, "KnifeFlint")));

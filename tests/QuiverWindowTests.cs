@@ -178,7 +178,7 @@ public class QuiverWindowTests
             quiver = player.GetInventory().GetItemAt(7, 3);
             Click(gui.m_playerGrid, quiver, KeyCode.LeftAlt, KeyCode.E);
             Assert.True(QuiverContainerGui.IsOpen());
-            GameObject chest = GameScene.Spawn("piece_chest_wood", player.transform.position + Vector3.forward * 2f, Quaternion.identity);
+            GameObject chest = StartedPlugin.Spawn("piece_chest_wood", player.transform.position + Vector3.forward * 2f, Quaternion.identity);
             chest.GetComponent<Container>().GetInventory().AddItem("Wood", 5, 1, 0, 0L, "");
             player.Interact(chest, false, false);
             Host.Step(1f / 60f);

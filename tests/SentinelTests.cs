@@ -35,7 +35,7 @@ public class SentinelTests
     private static int Arrows(Player player) => player.GetInventory().CountItems("$item_arrow_wood");
 
     private static Character Spawn(string name, Vector3 position) =>
-        GameScene.Spawn(name, position, Quaternion.identity).GetComponent<Character>();
+        StartedPlugin.Spawn(name, position, Quaternion.identity).GetComponent<Character>();
 
     private static void WithConfig<T>(string key, T value, System.Action run)
     {
@@ -155,7 +155,7 @@ public class SentinelTests
         {
             Spawn("Greyling", Aimed + new Vector3(3f, 0f, 0f)).GetBaseAI().m_sleeping = true;
             Spawn("Greyling", Aimed + new Vector3(0f, 0f, 4f));
-            GameScene.Spawn("piece_workbench", Aimed + new Vector3(0f, 0f, 2f), Quaternion.identity);
+            StartedPlugin.Spawn("piece_workbench", Aimed + new Vector3(0f, 0f, 2f), Quaternion.identity);
             Spawn("Deer", Aimed + new Vector3(0f, 0f, -2f));
             Spawn("Greyling", Aimed + new Vector3(-30f, 0f, 0f));
             Press(player, Aimed);

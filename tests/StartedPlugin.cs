@@ -52,6 +52,10 @@ public static class StartedPlugin
         return player;
     }
 
+    /// <summary>Puts a copy of one of the game's prefabs (a creature, an item) into the world.</summary>
+    public static GameObject Spawn(string prefab, Vector3 position, Quaternion rotation) =>
+        UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), position, rotation);
+
     /// <summary>Adds one item to the player's inventory and uses it from there, as a click does.</summary>
     public static ItemDrop.ItemData GiveAndUse(Player player, string prefab)
     {

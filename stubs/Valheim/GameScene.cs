@@ -56,13 +56,6 @@ public static partial class GameScene
 
     private static T Scene<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 
-    // Spawns a copy of one of the scene's prefabs (a creature, an item...) as the game's world does.
-    public static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation)
-    {
-        GameObject prefab = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(prefabName) : null;
-        return prefab != null ? Object.Instantiate(prefab, position, rotation) : null;
-    }
-
     private static void CreatePrefabs()
     {
         s_netPrefabs = new List<GameObject>();
