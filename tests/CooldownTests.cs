@@ -77,16 +77,19 @@ public class CooldownTests
     }
 
     [Fact]
-    public void ManualEffectTooltipShowsTheManualsStats()
+    public void ManualEffectAndItemTooltipShowTheManualsStats()
     {
-        StartedPlugin.LoadScene();
         try
         {
-            var manual = ScriptableObject.CreateInstance<SE_Stats>();
-            manual.name = "SE_RD_instructions_barrage_02";
-            Assert.Equal("Arrows: <color=orange>26</color>\nArea radius: <color=orange>9m</color>\nMaximum range: <color=orange>44m</color>\n" +
-                "Damage per arrow: <color=orange>38%</color>\nCooldown: <color=orange>24s</color>\nArrow cost: <color=orange>3</color>",
-                Localization.instance.Localize(manual.GetTooltipString()));
+            Player player = StartedPlugin.SpawnArcher();
+            ItemDrop.ItemData manual = StartedPlugin.GiveAndUse(player, "RD_instructions_multishot_02");
+            StatusEffect effect = player.GetSEMan().GetStatusEffect("SE_RD_instructions_multishot_02".GetStableHashCode());
+            const string stats = "Projectiles: <color=orange>6</color>\nSpread: <color=orange>4°</color>\nDamage per arrow: <color=orange>48%</color>\n" +
+                "Cooldown: <color=orange>13s</color>\nArrow cost: <color=orange>1</color>";
+            Assert.Equal(stats, Localization.instance.Localize(effect.GetTooltipString()));
+            Assert.EndsWith("\n" + stats, manual.GetTooltip());
+
+            // Any other effect keeps its own text.
             var other = ScriptableObject.CreateInstance<SE_Stats>();
             other.name = "SE_Rested";
             other.m_tooltip = "Resting";

@@ -47,27 +47,30 @@ public class SlotTests
         });
     }
 
+    private static string[] ManualEffects(Player player) =>
+        player.m_seman.GetStatusEffects().Select(se => se.name).Where(name => name.StartsWith("SE_RD_instructions_")).ToArray();
+
     [Fact]
     public void SlotItemsCountInSetsAndApplyTheirEffectOnce()
     {
         ItemData manual = null;
         WithArcher(player =>
         {
-            manual = Add(player, "RD_instructions_01");
-            var effect = ScriptableObject.CreateInstance<StatusEffect>();
-            effect.name = "SE_TestManual";
-            ObjectDB.instance.m_StatusEffects.Add(effect);
-            (manual.m_shared.m_equipStatusEffect, manual.m_shared.m_setName) = (effect, "TestArcherSet");
+            manual = Add(player, "RD_instructions_multishot_02");
+            manual.m_shared.m_setName = "TestArcherSet";
             Use(player, manual);
             GiveAndUse(player, "RDA_quiver_01");
             Assert.Equal(1, player.GetSetCount("TestArcherSet"));
             Assert.Equal(0, player.GetSetCount(""));
             player.UpdateEquipmentStatusEffects();
             player.UpdateEquipmentStatusEffects();
-            Assert.Single(player.m_seman.GetStatusEffects(), se => se.NameHash() == effect.NameHash());
-            Use(player, manual);
-            Assert.Null(player.m_seman.GetStatusEffect(effect.NameHash()));
-        }, () => { if (manual != null) (manual.m_shared.m_equipStatusEffect, manual.m_shared.m_setName) = (null, ""); });
+            Assert.Equal(new[] { "SE_RD_instructions_multishot_02" }, ManualEffects(player));
+
+            ItemData ricochet = GiveAndUse(player, "RD_instructions_ricochet_03");
+            Assert.Equal(new[] { "SE_RD_instructions_ricochet_03" }, ManualEffects(player));
+            Use(player, ricochet);
+            Assert.Empty(ManualEffects(player));
+        }, () => { if (manual != null) manual.m_shared.m_setName = ""; });
     }
 
     private static bool Cached(ArcherCustomSlot slot, Player player) =>
@@ -146,17 +149,12 @@ public class SlotTests
     [Fact]
     public void UtilityExclusivityNeverUnequipsManualOrQuiver()
     {
-        ItemData manual = null, quiver = null;
-        ItemData.ItemType type = default;
         WithArcher(player =>
         {
-            manual = Add(player, "RD_instructions_01");
-            quiver = Add(player, "RDA_quiver_01");
-            type = manual.m_shared.m_itemType;
-            // As utility items, the extended inventory's exclusivity would reach them.
-            manual.m_shared.m_itemType = quiver.m_shared.m_itemType = ItemData.ItemType.Utility;
-            Use(player, manual);
-            Use(player, quiver);
+            ItemData manual = GiveAndUse(player, "RD_instructions_01"), quiver = GiveAndUse(player, "RDA_quiver_01");
+            Host.Step(1f / 60f);
+            // As utility items, the extended inventory's exclusivity reaches them.
+            Assert.Equal(new[] { manual, quiver }, UtilityExclusivity.EquippedUtilityItems(player));
             ItemData belt = GiveAndUse(player, "BeltStrength"), otherBelt = Add(player, "BeltStrength");
             Host.Step(1f / 60f);
             Assert.True(player.IsItemEquiped(manual) && player.IsItemEquiped(quiver) && player.IsItemEquiped(belt));
@@ -167,14 +165,15 @@ public class SlotTests
             Assert.False(player.IsItemEquiped(belt));
             Assert.True(player.IsItemEquiped(manual) && player.IsItemEquiped(quiver));
 
-            // A throwing Enforce leaves no kept item behind to block the next unequip.
+            // A throwing Enforce leaves no kept item behind to block the next unequip or a plain click.
             player.EquipItem(belt);
             Inventory inventory = player.m_inventory;
             player.m_inventory = null;
             Assert.ThrowsAny<Exception>(() => UtilityExclusivity.Enforce(player, manual));
             player.m_inventory = inventory;
             player.UnequipItem(belt);
-            Assert.False(player.IsItemEquiped(belt));
-        }, () => { if (quiver != null) manual.m_shared.m_itemType = quiver.m_shared.m_itemType = type; });
+            Use(player, manual);
+            Assert.False(player.IsItemEquiped(belt) || player.IsItemEquiped(manual));
+        });
     }
 }

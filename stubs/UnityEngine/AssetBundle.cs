@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.AssetBundle (not the real engine): reads the placeholder bundle's plain text form, one asset a
-// line ('#' comments, blank lines ignored): "GameObject <name> [Component ...]" (deeper indent = child of the line above
-// with less indent), or "Sprite <name>". Prefabs are assets (IsAsset).
+// line ('#' comments, blank lines ignored): "GameObject <name> [Component ...] [Component.field[.field ...]=value ...]"
+// (deeper indent = child of the line above with less indent; a value is an enum member's name or another asset of the
+// bundle by its name), "ScriptableObject <name> <Type>" (a blank one of that type), or "Sprite <name>". Prefabs are
+// assets (IsAsset).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,6 +70,7 @@ namespace UnityEngine
         {
             var bundle = new AssetBundle();
             var stack = new List<KeyValuePair<int, GameObject>>();
+            var settings = new List<(GameObject go, string setting, int lineNo)>();
             int lineNo = 0;
             foreach (var raw in text.Replace("\r", "").Split('\n'))
             {
@@ -100,6 +103,7 @@ namespace UnityEngine
                     }
                     for (int i = 2; i < parts.Length; i++)
                     {
+                        if (parts[i].Contains("=")) { settings.Add((go, parts[i], lineNo)); continue; }
                         var t = ResolveType(parts[i], typeof(Component));
                         if (t == null) Debug.LogWarning("AssetBundle text line " + lineNo + ": unknown component " + parts[i]);
                         else go.AddComponent(t);
@@ -116,10 +120,41 @@ namespace UnityEngine
                     bundle.m_assets.Add(sprite);
                     continue;
                 }
+                if (kind == "ScriptableObject" && parts.Length > 2 && ResolveType(parts[2], typeof(ScriptableObject)) is Type soType)
+                {
+                    var so = ScriptableObject.CreateInstance(soType);
+                    so.name = assetName;
+                    bundle.m_assets.Add(so);
+                    continue;
+                }
                 Debug.LogWarning("AssetBundle text line " + lineNo + ": cannot make a " + kind);
             }
+            foreach (var (go, setting, settingLine) in settings)
+                if (!bundle.Set(go, setting)) Debug.LogWarning("AssetBundle text line " + settingLine + ": cannot set " + setting);
             lock (s_loaded) s_loaded.Add(bundle);
             return bundle;
+        }
+
+        // "Component.field[.field ...]=value" on a GameObject: the value is an enum member or an asset of this bundle.
+        private bool Set(GameObject go, string setting)
+        {
+            int eq = setting.IndexOf('=');
+            string[] path = setting.Substring(0, eq).Split('.');
+            string value = setting.Substring(eq + 1);
+            var componentType = ResolveType(path[0], typeof(Component));
+            object target = componentType != null ? go.GetComponent(componentType) : null;
+            for (int i = 1; target != null && i < path.Length; i++)
+            {
+                var field = target.GetType().GetField(path[i]);
+                if (field == null) return false;
+                if (i < path.Length - 1) { target = field.GetValue(target); continue; }
+                object parsed = field.FieldType.IsEnum && Enum.TryParse(field.FieldType, value, out object member) ? member
+                    : typeof(Object).IsAssignableFrom(field.FieldType) ? Find(value, field.FieldType) : null;
+                if (parsed == null) return false;
+                field.SetValue(target, parsed);
+                return true;
+            }
+            return false;
         }
 
         private static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();

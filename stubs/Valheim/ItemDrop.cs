@@ -216,7 +216,13 @@ public partial class ItemDrop : MonoBehaviour
             if (s.m_useDurability) Line("Durability", Mathf.CeilToInt(crafting ? item.GetMaxDurability(qualityLevel) : item.m_durability) + "/" + Mathf.CeilToInt(item.GetMaxDurability(qualityLevel)));
             if (item.IsWeapon() || s.m_itemType == ItemType.Ammo || s.m_itemType == ItemType.AmmoNonEquipable)
                 Line("Damage", item.GetDamage(qualityLevel, worldLevel).ToString());
-            if (s.m_equipStatusEffect != null) Line("Effect", Localization.instance.Localize(s.m_equipStatusEffect.m_name));
+            if (s.m_equipStatusEffect != null)
+            {
+                // The equip effect's name, then its own tooltip text.
+                if (!string.IsNullOrEmpty(s.m_equipStatusEffect.m_name)) Line("Effect", Localization.instance.Localize(s.m_equipStatusEffect.m_name));
+                string effect = Localization.instance.Localize(s.m_equipStatusEffect.GetTooltipString());
+                if (effect.Length > 0) sb.Append('\n').Append(effect);
+            }
             if (!string.IsNullOrEmpty(s.m_setName) && s.m_setSize > 0) Line("Set", s.m_setName + " (" + s.m_setSize + " pieces)");
             return sb.ToString();
         }
