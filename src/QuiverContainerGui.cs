@@ -183,13 +183,17 @@ internal static class QuiverContainerGui
             Player player = Player.m_localPlayer;
             if (player == null || player.IsTeleporting()) return false;
             __instance.SetupDragItem(null, null, 1);
-            // The equipped flag is cleared before moving, so arrows arriving in the player
-            // inventory are not marked equipped. ApplySelectionFlags then re-marks whatever stays
-            // in the quiver.
-            foreach (ItemDrop.ItemData item in _openQuiver.Inventory.GetAllItems())
+            // The equipped flag is cleared before moving, and the quiver's change handlers wait
+            // until every stack has moved, so arrows arriving in the player inventory are not
+            // marked equipped. The quiver's change then re-marks whatever stays in it.
+            Inventory quiver = _openQuiver.Inventory;
+            foreach (ItemDrop.ItemData item in quiver.GetAllItems())
                 item.m_equipped = false;
-            player.GetInventory().MoveAll(_openQuiver.Inventory);
-            _openQuiver.ApplySelectionFlags();
+            System.Action onChanged = quiver.m_onChanged;
+            quiver.m_onChanged = null;
+            player.GetInventory().MoveAll(quiver);
+            quiver.m_onChanged = onChanged;
+            quiver.Changed();
             return false;
         }
     }

@@ -66,11 +66,15 @@ public class QuiverWindowTests
             Click(gui.m_containerGrid, arrows, KeyCode.Mouse1);
             Assert.False(arrows.m_equipped);
 
-            Click(gui.m_containerGrid, arrows, KeyCode.Mouse1);
+            // Two stacks, the second selected: nothing arrives in the pack marked equipped.
+            ItemDrop.ItemData flint = data.Inventory.AddItem("ArrowFlint", 20, 100f, new Vector2i(2, 0), false, 1, 0, 0L, "", null, 0, false);
+            Click(gui.m_containerGrid, flint, KeyCode.Mouse1);
+            Assert.True(flint.m_equipped);
             Press(gui.m_takeAllButton);
             Assert.Empty(data.Inventory.GetAllItems());
             Assert.Equal(30, player.GetInventory().CountItems("$item_arrow_wood"));
-            Assert.DoesNotContain(player.GetInventory().GetAllItems(), item => item.m_equipped && item.m_shared.m_name == "$item_arrow_wood");
+            Assert.Equal(20, player.GetInventory().CountItems("$item_arrow_flint"));
+            Assert.All(player.GetInventory().GetAllItems(), item => Assert.Equal(player.IsItemEquiped(item), item.m_equipped));
 
             data.Inventory.AddItem("ArrowWood", 10, 1, 0, 0L, "");
             Press(gui.m_stackAllButton);
