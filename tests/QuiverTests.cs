@@ -111,14 +111,18 @@ public class QuiverTests : IDisposable
         Player player = Archer(out QuiverItemData quiver, "RDA_quiver_02");
         Put(quiver, Wood, 5, 0, 1);
         Assert.True(quiver.TryToggleAmmoSelection(Put(quiver, Flint, 7, 1, 0), out _));
-        var package = new ZPackage();
-        player.Save(package);
-        player.Load(new ZPackage(package.GetArray()));
+        float total = player.GetInventory().GetTotalWeight();
+        Game.instance.Logout();
+        Host.Step();
+        player = Game.instance.SpawnPlayer(Vector3.zero);
+        Host.Step();
 
         QuiverItemData loaded = player.GetInventory().GetItem("RDA_quiver_02", -1, true).Data().Get<QuiverItemData>();
         Assert.NotSame(quiver, loaded);
         Assert.Equal((2, 5, 7), (loaded.Inventory.NrOfItems(), loaded.Inventory.GetItemAt(0, 1).m_stack, loaded.Inventory.GetItemAt(1, 0).m_stack));
         Assert.Equal("ArrowFlint1", Selected(loaded));
+        // The pack's total counts the loaded quiver's arrows.
+        Assert.Equal(total, player.GetInventory().GetTotalWeight(), 3);
     }
 
     [Fact]

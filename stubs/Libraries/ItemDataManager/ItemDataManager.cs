@@ -186,7 +186,10 @@ namespace ItemDataManager
             Postfix(AccessTools.DeclaredMethod(typeof(ItemDrop.ItemData), "Clone"), nameof(Patch_Clone));
             Postfix(AccessTools.DeclaredMethod(typeof(ItemDrop), "Awake"), nameof(Patch_ItemDropAwake));
             Postfix(AccessTools.DeclaredMethod(typeof(ItemDrop), "Load"), nameof(Patch_ItemDropLoaded));
-            Postfix(AccessTools.DeclaredMethod(typeof(Inventory), "Load"), nameof(Patch_InventoryLoad));
+            // A saved item's data objects load as Inventory.Load puts it back, before the loaded inventory's weight is taken.
+            Postfix(AccessTools.DeclaredMethod(typeof(Inventory), "AddItem", new[] { typeof(string), typeof(int), typeof(float), typeof(Vector2i),
+                typeof(bool), typeof(int), typeof(int), typeof(long), typeof(string), typeof(Dictionary<string, string>), typeof(int), typeof(bool) }),
+                nameof(Patch_LoadedItem));
         }
 
         // A prefab's template item keeps no values, so items made from it start new.
@@ -234,13 +237,11 @@ namespace ItemDataManager
             else Data(item);
         }
 
-        private static void Patch_InventoryLoad(Inventory __instance)
+        private static void Patch_LoadedItem(ItemDrop.ItemData __result)
         {
-            foreach (ItemDrop.ItemData item in __instance.GetAllItems())
-            {
-                if (infos.TryGetValue(item, out ItemInfo info)) info.Reload();
-                else Data(item);
-            }
+            if (__result == null) return;
+            if (infos.TryGetValue(__result, out ItemInfo info)) info.Reload();
+            else Data(__result);
         }
     }
 }
