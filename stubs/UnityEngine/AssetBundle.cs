@@ -143,18 +143,14 @@ namespace UnityEngine
             string value = setting.Substring(eq + 1);
             var componentType = ResolveType(path[0], typeof(Component));
             object target = componentType != null ? go.GetComponent(componentType) : null;
-            for (int i = 1; target != null && i < path.Length; i++)
-            {
-                var field = target.GetType().GetField(path[i]);
-                if (field == null) return false;
-                if (i < path.Length - 1) { target = field.GetValue(target); continue; }
-                object parsed = field.FieldType.IsEnum && Enum.TryParse(field.FieldType, value, out object member) ? member
-                    : typeof(Object).IsAssignableFrom(field.FieldType) ? Find(value, field.FieldType) : null;
-                if (parsed == null) return false;
-                field.SetValue(target, parsed);
-                return true;
-            }
-            return false;
+            for (int i = 1; target != null && i < path.Length - 1; i++) target = target.GetType().GetField(path[i])?.GetValue(target);
+            var field = path.Length > 1 ? target?.GetType().GetField(path[path.Length - 1]) : null;
+            if (field == null) return false;
+            object parsed = field.FieldType.IsEnum && Enum.TryParse(field.FieldType, value, out object member) ? member
+                : typeof(Object).IsAssignableFrom(field.FieldType) ? Find(value, field.FieldType) : null;
+            if (parsed == null) return false;
+            field.SetValue(target, parsed);
+            return true;
         }
 
         private static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();

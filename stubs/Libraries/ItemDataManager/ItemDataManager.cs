@@ -232,11 +232,10 @@ namespace ItemDataManager
         private static void Patch_ItemDropLoaded(ItemDrop __instance)
         {
             ItemDrop.ItemData item = __instance.m_itemData;
-            if (item == null || IsTemplate(item) || __instance.gameObject.IsAsset) return;
-            if (infos.TryGetValue(item, out ItemInfo info)) info.Reload();
-            else Data(item);
+            if (item != null && !IsTemplate(item) && !__instance.gameObject.IsAsset) Patch_LoadedItem(item);
         }
 
+        // An item whose saved values were just read: its data objects load again (or are made, loading them).
         private static void Patch_LoadedItem(ItemDrop.ItemData __result)
         {
             if (__result == null) return;
