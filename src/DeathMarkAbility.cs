@@ -126,10 +126,12 @@ internal static class DeathMarkAbility
         // 0.2 s this writes 100500.
         long until = (long)((ZNet.instance.GetTimeSeconds() + Mathf.Max(0.5f, duration)) * 1000.0);
         // Expiry and tier are each only raised, independently, so a long weak mark and a short
-        // strong one combine into the strongest tier lasting the longest.
+        // strong one combine into the strongest tier lasting the longest. An expired mark's tier
+        // reads as 0, so a new mark after it starts from its own tier.
+        int current = GetMarkedTier(target);
         if (until > zdo.GetLong(KeyMarkedUntil))
             zdo.Set(KeyMarkedUntil, until);
-        if (tier > zdo.GetInt(KeyMarkedTier))
+        if (tier > current)
             zdo.Set(KeyMarkedTier, tier);
     }
 

@@ -82,7 +82,7 @@ public class DeathMarkTests
     }
 
     [Fact]
-    public void SecondMarkRaisesTierAndTimeEachOnItsOwn()
+    public void SecondMarkRaisesTierAndTimeEachOnItsOwnUntilTheMarkExpires()
     {
         try
         {
@@ -97,6 +97,8 @@ public class DeathMarkTests
             Assert.Equal(12.7f, Hit(c), 3);
             Host.Run(5.1f);
             Assert.Equal(10f, Hit(c), 3);
+            DeathMarkAbility.SendMark(c, 1, 10f);
+            Assert.Equal(12f, Hit(c), 3);
         }
         finally { End(); }
     }
