@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace Vikings_Archer;
 
 internal static class QuiverAmmo
@@ -11,7 +9,7 @@ internal static class QuiverAmmo
 	{
 		quiver = null;
 		ammo = null;
-		if ((Object)(object)humanoid == (Object)null)
+		if (humanoid == null)
 		{
 			return false;
 		}
@@ -19,21 +17,21 @@ internal static class QuiverAmmo
 		{
 			return false;
 		}
-		ItemDrop.ItemData itemData = ArcherCustomSlot.Quiver.GetEquipped(humanoid);
-		if (itemData == null)
+		ItemDrop.ItemData quiverItem = ArcherCustomSlot.Quiver.GetEquipped(humanoid);
+		if (quiverItem == null)
 		{
 			return false;
 		}
-		QuiverItemData quiverItemData = ItemDataManager.ItemExtensions.Data(itemData).Get<QuiverItemData>();
-		if (quiverItemData == null)
+		QuiverItemData quiverData = ItemDataManager.ItemExtensions.Data(quiverItem).Get<QuiverItemData>();
+		if (quiverData == null)
 		{
 			return false;
 		}
-		if (!quiverItemData.TryFindAmmo(ammoType, requireUsable, out ammo))
+		if (!quiverData.TryFindAmmo(ammoType, requireUsable, out ammo))
 		{
 			return false;
 		}
-		quiver = quiverItemData;
+		quiver = quiverData;
 		return true;
 	}
 
@@ -43,7 +41,7 @@ internal static class QuiverAmmo
 	/// </summary>
 	internal static bool ClearInvalidEquippedArrow(Humanoid? character)
 	{
-		if ((Object)(object)character == (Object)null)
+		if (character == null)
 		{
 			return false;
 		}
@@ -56,7 +54,7 @@ internal static class QuiverAmmo
 		{
 			return false;
 		}
-		if (QuiverItemData.TryGetOwnerOfStoredItem(ammoItem, out var _))
+		if (QuiverItemData.TryGetOwnerOfStoredItem(ammoItem, out _))
 		{
 			return false;
 		}

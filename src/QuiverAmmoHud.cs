@@ -32,7 +32,7 @@ internal sealed class QuiverAmmoHud : MonoBehaviour
 			return;
 		}
 		Player localPlayer = Player.m_localPlayer;
-		if (!((Object)(object)localPlayer == (Object)null) && !IsAnyMenuOpen(localPlayer) && TryGetBowAmmoCounts(localPlayer, out var selected, out var total))
+		if (localPlayer != null && !IsAnyMenuOpen(localPlayer) && TryGetBowAmmoCounts(localPlayer, out var selected, out var total))
 		{
 			// Rebuilds the string only when a count changes, not every frame.
 			if (selected != _selected || total != _total)
@@ -44,18 +44,18 @@ internal sealed class QuiverAmmoHud : MonoBehaviour
 			GUIStyle style = GetStyle();
 			// Scale relative to 1080p, clamped: a 720 height gives 0.667, raised to 0.75; 1440
 			// gives 1.33; 2160 gives 2, capped at 1.5.
-			float num = Mathf.Clamp((float)Screen.height / 1080f, 0.75f, 1.5f);
-			float num2 = 24f * num;
+			float scale = Mathf.Clamp(Screen.height / 1080f, 0.75f, 1.5f);
+			float height = 24f * scale;
 			// Sits 26 scaled pixels right of screen centre, vertically centred, 80 scaled pixels
 			// wide.
-			Rect rect = new Rect((float)Screen.width * 0.5f + 26f * num, (float)Screen.height * 0.5f - num2 * 0.5f, 80f * num, num2);
+			Rect rect = new Rect(Screen.width * 0.5f + 26f * scale, Screen.height * 0.5f - height * 0.5f, 80f * scale, height);
 			// Red when the quiver holds no arrows, amber when none are of the selected kind, white
 			// otherwise.
 			Color color = ((total <= 0) ? EmptyColor : ((selected <= 0) ? NoSelectionColor : Color.white));
 			// Shadow is drawn first, one scaled pixel down and right, so the coloured label lands
 			// on top.
 			GUI.color = new Color(0f, 0f, 0f, color.a * 0.8f);
-			GUI.Label(new Rect(rect.x + num, rect.y + num, rect.width, rect.height), _text, style);
+			GUI.Label(new Rect(rect.x + scale, rect.y + scale, rect.width, rect.height), _text, style);
 			GUI.color = color;
 			GUI.Label(rect, _text, style);
 			GUI.color = Color.white;
@@ -72,7 +72,7 @@ internal sealed class QuiverAmmoHud : MonoBehaviour
 		{
 			return true;
 		}
-		if ((Object)(object)Hud.instance != (Object)null && (Object)(object)Hud.instance.m_radialMenu != (Object)null && Hud.instance.m_radialMenu.Active)
+		if (Hud.instance != null && Hud.instance.m_radialMenu != null && Hud.instance.m_radialMenu.Active)
 		{
 			return true;
 		}
@@ -98,35 +98,34 @@ internal sealed class QuiverAmmoHud : MonoBehaviour
 	{
 		selected = 0;
 		total = 0;
-		ItemDrop.ItemData currentWeapon = ((Humanoid)player).GetCurrentWeapon();
-		if (((currentWeapon != null) ? currentWeapon.m_shared : null) == null || currentWeapon.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Bow)
+		ItemDrop.ItemData currentWeapon = player.GetCurrentWeapon();
+		if (currentWeapon?.m_shared == null || currentWeapon.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Bow)
 		{
 			return false;
 		}
-		ItemDrop.ItemData itemData = ArcherCustomSlot.Quiver.GetEquipped(player);
-		QuiverItemData quiverItemData = ((itemData != null) ? ItemDataManager.ItemExtensions.Data(itemData).Get<QuiverItemData>() : null);
-		if (quiverItemData == null)
+		ItemDrop.ItemData quiverItem = ArcherCustomSlot.Quiver.GetEquipped(player);
+		QuiverItemData quiverData = ((quiverItem != null) ? ItemDataManager.ItemExtensions.Data(quiverItem).Get<QuiverItemData>() : null);
+		if (quiverData == null)
 		{
 			return false;
 		}
-		quiverItemData.TryGetSelectedAmmo(out var item);
-		string prefabName = QuiverItemData.GetPrefabName(item);
-		System.Collections.Generic.List<ItemDrop.ItemData> allItems = quiverItemData.Inventory.GetAllItems();
+		quiverData.TryGetSelectedAmmo(out var selectedAmmo);
+		string prefabName = QuiverItemData.GetPrefabName(selectedAmmo);
+		System.Collections.Generic.List<ItemDrop.ItemData> allItems = quiverData.Inventory.GetAllItems();
 		for (int i = 0; i < allItems.Count; i++)
 		{
-			ItemDrop.ItemData itemData2 = allItems[i];
-			if (itemData2 == null || itemData2.m_stack <= 0 || !QuiverItemData.IsArrowByGameRules(itemData2))
+			ItemDrop.ItemData stack = allItems[i];
+			if (stack == null || stack.m_stack <= 0 || !QuiverItemData.IsArrowByGameRules(stack))
 			{
 				continue;
 			}
-			total += itemData2.m_stack;
+			total += stack.m_stack;
 			// With no selected prefab name, selected stays 0 while total still counts.
 			if (prefabName.Length > 0)
 			{
-				string prefabName2 = QuiverItemData.GetPrefabName(itemData2);
-				if (prefabName2 == prefabName)
+				if (QuiverItemData.GetPrefabName(stack) == prefabName)
 				{
-					selected += itemData2.m_stack;
+					selected += stack.m_stack;
 				}
 			}
 		}

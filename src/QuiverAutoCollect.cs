@@ -20,13 +20,13 @@ internal static class QuiverAutoCollect
 		{
 			return null;
 		}
-		ItemDrop.ItemData itemData = ArcherCustomSlot.Quiver.GetEquipped(player);
-		QuiverItemData quiverItemData = ((itemData != null) ? ItemDataManager.ItemExtensions.Data(itemData).Get<QuiverItemData>() : null);
-		if (quiverItemData == null || !quiverItemData.Inventory.CanAddItem(item))
+		ItemDrop.ItemData quiverItem = ArcherCustomSlot.Quiver.GetEquipped(player);
+		QuiverItemData quiver = ((quiverItem != null) ? ItemDataManager.ItemExtensions.Data(quiverItem).Get<QuiverItemData>() : null);
+		if (quiver == null || !quiver.Inventory.CanAddItem(item))
 		{
 			return null;
 		}
-		return quiverItemData;
+		return quiver;
 	}
 
 	/// <summary>
@@ -35,54 +35,54 @@ internal static class QuiverAutoCollect
 	/// </summary>
 	private static void EnsureDropPrefab(ItemDrop drop)
 	{
-		if (!((Object)(object)drop.m_itemData.m_dropPrefab != (Object)null) && !((Object)(object)ObjectDB.instance == (Object)null))
+		if (drop.m_itemData.m_dropPrefab == null && ObjectDB.instance != null)
 		{
-			drop.m_itemData.m_dropPrefab = ObjectDB.instance.GetItemPrefab(Utils.GetPrefabName(((Component)drop).gameObject));
+			drop.m_itemData.m_dropPrefab = ObjectDB.instance.GetItemPrefab(Utils.GetPrefabName(drop.gameObject));
 		}
 	}
 
 	[HarmonyPatch(typeof(Humanoid), "Pickup")]
 	private static class Patch_Humanoid_Pickup
 	{
-		[HarmonyPriority(600)]
+		[HarmonyPriority(Priority.High)]
 		private static bool Prefix(Humanoid __instance, GameObject go, bool autoPickupDelay, ref bool __result)
 		{
 			Player player = __instance as Player;
 			// Only the local player is redirected; anyone else goes through the game's own pickup.
-			if (player == null || (Object)(object)player != (Object)(object)Player.m_localPlayer)
+			if (player == null || player != Player.m_localPlayer)
 			{
 				return true;
 			}
-			if (player.IsTeleporting() || (Object)(object)go == (Object)null)
+			if (player.IsTeleporting() || go == null)
 			{
 				return true;
 			}
-			ItemDrop component = go.GetComponent<ItemDrop>();
-			if ((Object)(object)component == (Object)null || (Object)(object)component.m_nview == (Object)null || component.m_nview.GetZDO() == null)
+			ItemDrop itemDrop = go.GetComponent<ItemDrop>();
+			if (itemDrop == null || itemDrop.m_nview == null || itemDrop.m_nview.GetZDO() == null)
 			{
 				return true;
 			}
 			// Load reads the item state from the ZDO, which is why a valid ZDO is required above.
-			component.Load();
-			EnsureDropPrefab(component);
-			ItemDrop.ItemData itemData = component.m_itemData;
-			if (itemData.m_shared.m_questItem)
+			itemDrop.Load();
+			EnsureDropPrefab(itemDrop);
+			ItemDrop.ItemData item = itemDrop.m_itemData;
+			if (item.m_shared.m_questItem)
 			{
 				return true;
 			}
-			if (!component.CanPickup(autoPickupDelay))
+			if (!itemDrop.CanPickup(autoPickupDelay))
 			{
 				return true;
 			}
-			QuiverItemData targetQuiver = GetTargetQuiver(player, itemData);
+			QuiverItemData targetQuiver = GetTargetQuiver(player, item);
 			if (targetQuiver == null)
 			{
 				return true;
 			}
 			// Taken before AddItem, so the pickup message shows the amount that was on the ground.
-			int stack = itemData.m_stack;
+			int stack = item.m_stack;
 			// If the quiver refuses the item, the normal pickup handles it.
-			if (!targetQuiver.Inventory.AddItem(itemData))
+			if (!targetQuiver.Inventory.AddItem(item))
 			{
 				return true;
 			}
@@ -91,8 +91,8 @@ internal static class QuiverAutoCollect
 			targetQuiver.Save();
 			player.GetInventory().UpdateTotalWeight();
 			ZNetScene.instance.Destroy(go);
-			player.m_pickupEffects.Create(((Component)player).transform.position, Quaternion.identity, null, 1f, -1, player.GetZDOID());
-			((Character)player).ShowPickupMessage(itemData, stack);
+			player.m_pickupEffects.Create(player.transform.position, Quaternion.identity, null, 1f, -1, player.GetZDOID());
+			player.ShowPickupMessage(item, stack);
 			__result = true;
 			// Skipping the original keeps the item from also landing in the main inventory.
 			return false;
@@ -123,7 +123,7 @@ internal static class QuiverAutoCollect
 			if (!__result && _autoPickupActive && item != null)
 			{
 				Player localPlayer = Player.m_localPlayer;
-				if (!((Object)(object)localPlayer == (Object)null) && __instance == localPlayer.GetInventory() && GetTargetQuiver(localPlayer, item) != null)
+				if (localPlayer != null && __instance == localPlayer.GetInventory() && GetTargetQuiver(localPlayer, item) != null)
 				{
 					__result = true;
 				}

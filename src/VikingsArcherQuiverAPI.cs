@@ -77,12 +77,12 @@ public static class VikingsArcherQuiverAPI
 		{
 			return false;
 		}
-		foreach (Func<ItemDrop.ItemData, bool> value in AmmoValidators.Values)
+		foreach (Func<ItemDrop.ItemData, bool> validator in AmmoValidators.Values)
 		{
 			try
 			{
 				// The first rejection ends the check; validator order is not defined.
-				if (!value(ammo))
+				if (!validator(ammo))
 				{
 					return false;
 				}
@@ -104,7 +104,7 @@ public static class VikingsArcherQuiverAPI
 	public static bool TryFindQuiverAmmo(Humanoid? character, string? ammoType, out ItemDrop.ItemData? ammo)
 	{
 		ammo = null;
-		if ((UnityEngine.Object)(object)character == (UnityEngine.Object)null)
+		if (character == null)
 		{
 			return false;
 		}
@@ -112,14 +112,13 @@ public static class VikingsArcherQuiverAPI
 		{
 			return false;
 		}
-		QuiverItemData quiver;
-		return QuiverAmmo.TryFindEquippedQuiverAmmo(character, ammoType, requireUsable: true, out quiver, out ammo);
+		return QuiverAmmo.TryFindEquippedQuiverAmmo(character, ammoType, requireUsable: true, out _, out ammo);
 	}
 
 	public static bool TryFindEquippedQuiverAmmo(Humanoid? character, string? ammoType, out ItemDrop.ItemData? ammo)
 	{
 		ammo = null;
-		if ((UnityEngine.Object)(object)character == (UnityEngine.Object)null)
+		if (character == null)
 		{
 			return false;
 		}
@@ -127,8 +126,7 @@ public static class VikingsArcherQuiverAPI
 		{
 			return false;
 		}
-		QuiverItemData quiver;
-		return QuiverAmmo.TryFindEquippedQuiverAmmo(character, ammoType, requireUsable: true, out quiver, out ammo);
+		return QuiverAmmo.TryFindEquippedQuiverAmmo(character, ammoType, requireUsable: true, out _, out ammo);
 	}
 
 	/// <summary>
@@ -138,7 +136,7 @@ public static class VikingsArcherQuiverAPI
 	public static bool TryFindRawEquippedQuiverAmmo(Humanoid? character, string? ammoType, out ItemDrop.ItemData? ammo)
 	{
 		ammo = null;
-		if ((UnityEngine.Object)(object)character == (UnityEngine.Object)null)
+		if (character == null)
 		{
 			return false;
 		}
@@ -146,8 +144,7 @@ public static class VikingsArcherQuiverAPI
 		{
 			return false;
 		}
-		QuiverItemData quiver;
-		return QuiverAmmo.TryFindEquippedQuiverAmmo(character, ammoType, requireUsable: false, out quiver, out ammo);
+		return QuiverAmmo.TryFindEquippedQuiverAmmo(character, ammoType, requireUsable: false, out _, out ammo);
 	}
 
 	/// <summary>
@@ -155,8 +152,7 @@ public static class VikingsArcherQuiverAPI
 	/// </summary>
 	public static bool HasQuiverAmmo(Humanoid character, string ammoType)
 	{
-		ItemDrop.ItemData ammo;
-		return TryFindQuiverAmmo(character, ammoType, out ammo);
+		return TryFindQuiverAmmo(character, ammoType, out _);
 	}
 
 	public static bool ClearInvalidEquippedArrow(Humanoid? character)
