@@ -23,20 +23,20 @@ internal static class AzuUtilityExclusivityCompatibility
 
 	internal static void Apply(Harmony harmony)
 	{
-		System.Type type = AccessTools.TypeByName("AzuEPI.Game.Slots.UtilityExclusivity");
+		System.Type type = AccessTools.TypeByName(ExclusivityTypeName);
 		if (type == null)
 		{
 			return;
 		}
-		List<MethodInfo> list = AccessTools.GetDeclaredMethods(type).Where((MethodInfo m) => m.Name == "Enforce").ToList();
-		if (list.Count == 0)
+		List<MethodInfo> enforceMethods = AccessTools.GetDeclaredMethods(type).Where((MethodInfo m) => m.Name == EnforceMethodName).ToList();
+		if (enforceMethods.Count == 0)
 		{
 			ArcherLog.Warning("[AzuCompat] AzuEPI.Game.Slots.UtilityExclusivity.Enforce not found; quiver/manual may compete with utility items.");
 			return;
 		}
-		foreach (MethodInfo item in list)
+		foreach (MethodInfo method in enforceMethods)
 		{
-			harmony.Patch(item, new HarmonyMethod(typeof(AzuUtilityExclusivityCompatibility), "Enforce_Prefix"), null, null, new HarmonyMethod(typeof(AzuUtilityExclusivityCompatibility), "Enforce_Finalizer"));
+			harmony.Patch(method, new HarmonyMethod(typeof(AzuUtilityExclusivityCompatibility), "Enforce_Prefix"), null, null, new HarmonyMethod(typeof(AzuUtilityExclusivityCompatibility), "Enforce_Finalizer"));
 		}
 	}
 

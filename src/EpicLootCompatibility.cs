@@ -18,12 +18,7 @@ internal static class EpicLootCompatibility
 		get
 		{
 			// The plugin lookup runs once; later reads return the cached result.
-			bool valueOrDefault = _present.GetValueOrDefault();
-			if (!_present.HasValue)
-			{
-				valueOrDefault = (_present = Chainloader.PluginInfos.ContainsKey("randyknapp.mods.epicloot")) == true;
-			}
-			return valueOrDefault;
+			return _present ??= Chainloader.PluginInfos.ContainsKey(EpicLootGuid);
 		}
 	}
 
@@ -37,7 +32,7 @@ internal static class EpicLootCompatibility
 		for (int i = 0; i < assemblies.Length; i++)
 		{
 			// Name match is case-insensitive, and only the first matching assembly is examined.
-			if (!string.Equals(assemblies[i].GetName().Name, "EpicLoot", System.StringComparison.OrdinalIgnoreCase))
+			if (!string.Equals(assemblies[i].GetName().Name, EpicLootAssemblyName, System.StringComparison.OrdinalIgnoreCase))
 			{
 				continue;
 			}
@@ -46,10 +41,10 @@ internal static class EpicLootCompatibility
 			{
 				break;
 			}
-			MethodInfo methodInfo = AccessTools.DeclaredMethod(type, "GetMundaneSetTooltip", new System.Type[1] { typeof(ItemDrop.ItemData) });
+			MethodInfo methodInfo = AccessTools.DeclaredMethod(type, "GetMundaneSetTooltip", new[] { typeof(ItemDrop.ItemData) });
 			// The shape is checked before patching, so the prefix's string result and item
 			// argument always fit the target.
-			if (!(methodInfo == null) && !(methodInfo.ReturnType != typeof(string)) && methodInfo.IsStatic)
+			if (methodInfo != null && methodInfo.ReturnType == typeof(string) && methodInfo.IsStatic)
 			{
 				harmony.Patch(methodInfo, AccessTools.DeclaredMethod(typeof(EpicLootCompatibility), "GetMundaneSetTooltip_Prefix"));
 			}
