@@ -73,16 +73,16 @@ internal static class AbilityAmmo
         }
 
         // Counts down the arrows still to remove.
-        int removed = amount;
+        int remaining = amount;
         foreach (ItemDrop.ItemData stack in stacks)
         {
-            int take = Mathf.Min(removed, stack.m_stack);
+            int take = Mathf.Min(remaining, stack.m_stack);
             if (take <= 0)
                 continue;
             if (!RemoveFromSource(player, context, stack, take))
                 return false;
-            removed -= take;
-            if (removed <= 0)
+            remaining -= take;
+            if (remaining <= 0)
                 break;
         }
         return true;

@@ -86,7 +86,7 @@ internal sealed class ArcherCustomSlot
     internal ItemDrop.ItemData? Resync(Player player)
     {
         ItemDrop.ItemData? found = null;
-        Inventory inventory = ((Humanoid)player).GetInventory();
+        Inventory inventory = player.GetInventory();
         if (inventory is not null)
         {
             foreach (ItemDrop.ItemData? item in inventory.GetAllItems())
@@ -109,7 +109,7 @@ internal sealed class ArcherCustomSlot
         if (!item.m_equipped || !Matches(item))
             return false;
 
-        Inventory inventory = ((Humanoid)player).GetInventory();
+        Inventory inventory = player.GetInventory();
         return inventory is not null && inventory.ContainsItem(item);
     }
 

@@ -55,7 +55,7 @@ internal static class BarrageMarker
 
         Place(preview, center, profile.AreaRadius);
         // It lasts 5 s, which spans the 2 s StartDelay plus the 3 s rain counted from release.
-        Object.Destroy(preview.Marker, BarrageAbility.Duration + 2f);
+        Object.Destroy(preview.Marker, BarrageAbility.Duration + BarrageAbility.StartDelay);
     }
 
     private static bool TryCreate(out Preview preview)

@@ -49,8 +49,8 @@ internal static class BowAndKnifeStealthReduction
             float skillProgress = skillLevel / 100f;
             // Clamped so a max above 1 cannot make the multiplier negative.
             float maxReduction = Mathf.Clamp01(Vikings_ArcherPlugin.CE_BowAndKnifeStealthReduction_Max.Value);
-            float reductionPercent = maxReduction * skillProgress;
-            __result = Mathf.Clamp01(__result * Mathf.Clamp01(1f - reductionPercent));
+            float reduction = maxReduction * skillProgress;
+            __result = Mathf.Clamp01(__result * Mathf.Clamp01(1f - reduction));
         }
     }
 }

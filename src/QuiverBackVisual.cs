@@ -60,10 +60,10 @@ namespace Vikings_Archer
         static void Update(Player player, float dt)
         {
             // Main visual lifecycle coordinator.
-            QuiverBackVisual.State state;
+            State state;
             if (!States.TryGetValue(player, out state))
             {
-                state = new QuiverBackVisual.State();
+                state = new State();
                 States[player] = state;
             }
 
@@ -144,7 +144,7 @@ namespace Vikings_Archer
             internal string PrefabName = string.Empty;
         }
 
-        static void DestroyVisual(QuiverBackVisual.State state)
+        static void DestroyVisual(State state)
         {
             // Full visual cleanup, including state cache, so it can be rebuilt cleanly later.
             if (state.Visual != null) UnityEngine.Object.Destroy(state.Visual);
