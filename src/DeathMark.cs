@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection.Emit;
 using System.Text;
-using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Vikings_Archer
 {
@@ -143,30 +139,25 @@ namespace Vikings_Archer
         {
             // Starts empty so a name found in no dictionary returns false.
             tooltip = string.Empty;
-            MultiShotProfile multiShotProfile;
-            BarrageProfile barrageProfile;
-            RicochetProfile ricochetProfile;
-            SentinelProfile sentinelProfile;
-            DeathMarkProfile deathMarkProfile;
             // Checked in order and the first match wins. Key names differ per ability, so at most
             // one can match.
-            if (MultiShot.TryGetValue(manualName, out multiShotProfile))
+            if (MultiShot.TryGetValue(manualName, out MultiShotProfile multiShotProfile))
             {
                 tooltip = multiShotProfile.BuildTooltip();
             }
-            else if (Barrage.TryGetValue(manualName, out barrageProfile))
+            else if (Barrage.TryGetValue(manualName, out BarrageProfile barrageProfile))
             {
                 tooltip = barrageProfile.BuildTooltip();
             }
-            else if (Ricochet.TryGetValue(manualName, out ricochetProfile))
+            else if (Ricochet.TryGetValue(manualName, out RicochetProfile ricochetProfile))
             {
                 tooltip = ricochetProfile.BuildTooltip();
             }
-            else if (Sentinel.TryGetValue(manualName, out sentinelProfile))
+            else if (Sentinel.TryGetValue(manualName, out SentinelProfile sentinelProfile))
             {
                 tooltip = sentinelProfile.BuildTooltip();
             }
-            else if (DeathMark.TryGetValue(manualName, out deathMarkProfile))
+            else if (DeathMark.TryGetValue(manualName, out DeathMarkProfile deathMarkProfile))
             {
                 tooltip = deathMarkProfile.BuildTooltip();
             }
@@ -209,15 +200,11 @@ namespace Vikings_Archer
         /// <summary>True when the equipped manual grants an ability used from a bow draw (Sentinel excluded).</summary>
         internal static bool HasDrawAbility(Humanoid owner, ItemDrop.ItemData weapon)
         {
-            MultiShotProfile multiShotProfile;
-            BarrageProfile barrageProfile;
-            RicochetProfile ricochetProfile;
-            DeathMarkProfile deathMarkProfile;
             // Short-circuits on the first ability found; the resolved profiles are discarded.
-            return TryGetMultiShot(owner, weapon, out multiShotProfile)
-                || TryGetBarrage(owner, weapon, out barrageProfile)
-                || TryGetRicochet(owner, weapon, out ricochetProfile)
-                || TryGetDeathMark(owner, weapon, out deathMarkProfile);
+            return TryGetMultiShot(owner, weapon, out _)
+                || TryGetBarrage(owner, weapon, out _)
+                || TryGetRicochet(owner, weapon, out _)
+                || TryGetDeathMark(owner, weapon, out _);
         }
 
         internal static bool TryGetDeathMarkTier(int tier, out DeathMarkProfile profile)
@@ -272,8 +259,7 @@ namespace Vikings_Archer
                 {
                     return;
                 }
-                string manualTooltip;
-                if (AbilityProfiles.TryBuildTooltip(effectName.Substring(ManualEffectPrefix.Length), out manualTooltip))
+                if (AbilityProfiles.TryBuildTooltip(effectName.Substring(ManualEffectPrefix.Length), out string manualTooltip))
                 {
                     // For any other "SE_" effect the game's own tooltip is left unchanged.
                     __result = manualTooltip;

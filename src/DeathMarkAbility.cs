@@ -29,8 +29,8 @@ internal static class DeathMarkAbility
     private const int Tiers = 7;
 
     /// <summary>
-    /// Keys 31-35 live on the area's ZDO; the two keys after them live on the marked character's
-    /// ZDO.
+    /// The first five keys live on the area's ZDO; the two keys after them live on the marked
+    /// character's ZDO.
     /// </summary>
     internal const string KeyTarget = "rda_deathmark_target";
     internal const string KeyExpire = "rda_deathmark_expire";
@@ -111,12 +111,12 @@ internal static class DeathMarkAbility
     }
 
     // Only the owner of the marked character writes its mark; a stronger or longer mark wins.
-    private static void RPC_Mark(long sender, ZDOID id, int tier, float duration)
+    private static void RPC_Mark(long sender, ZDOID targetId, int tier, float duration)
     {
         if (tier < 1 || tier > Tiers || ZNetScene.instance == null)
             return;
 
-        GameObject? instance = ZNetScene.instance.FindInstance(id);
+        GameObject? instance = ZNetScene.instance.FindInstance(targetId);
         Character? target = instance != null ? instance.GetComponent<Character>() : null;
         if (target == null || target.IsDead() || target.m_nview == null || !target.m_nview.IsOwner())
             return;
@@ -128,10 +128,10 @@ internal static class DeathMarkAbility
         // Expiry and tier are each only raised, independently, so a long weak mark and a short
         // strong one combine into the strongest tier lasting the longest. An expired mark's tier
         // reads as 0, so a new mark after it starts from its own tier.
-        int current = GetMarkedTier(target);
+        int currentTier = GetMarkedTier(target);
         if (until > zdo.GetLong(KeyMarkedUntil))
             zdo.Set(KeyMarkedUntil, until);
-        if (tier > current)
+        if (tier > currentTier)
             zdo.Set(KeyMarkedTier, tier);
     }
 
@@ -284,7 +284,7 @@ internal static class DeathMarkAbility
             if (!ActiveAttacks.TryGetValue(__instance, out DeathMarkProfile profile))
                 return true;
 
-            if (__instance.m_character is not Player worker)
+            if (__instance.m_character is not Player player)
                 return true;
 
             ItemDrop.ItemData? weapon = __instance.GetWeapon();
@@ -293,7 +293,7 @@ internal static class DeathMarkAbility
 
             __result = AbilityAmmo.TryPayForAttack(
                 __instance,
-                worker,
+                player,
                 weapon,
                 profile.ArrowCost,
                 requireProjectile: true,
@@ -336,15 +336,15 @@ internal static class DeathMarkAbility
             // finds no valid target.
             MarkedArrows.Remove(__instance);
 
-            if (collider == null || __instance.m_owner is not Player worker)
+            if (collider == null || __instance.m_owner is not Player shooter)
                 return;
 
-            GameObject? hit = Projectile.FindHitObject(collider);
-            Character? target = hit != null ? hit.GetComponent<Character>() : null;
-            if (target == null || !AbilityTargets.IsValidTarget(worker, target))
+            GameObject? hitObject = Projectile.FindHitObject(collider);
+            Character? target = hitObject != null ? hitObject.GetComponent<Character>() : null;
+            if (target == null || !AbilityTargets.IsValidTarget(shooter, target))
                 return;
 
-            SpawnArea(worker, target, profile);
+            SpawnArea(shooter, target, profile);
         }
     }
 
@@ -375,7 +375,7 @@ internal static class DeathMarkAbility
                 if (hud?.m_gui == null || hud.m_character == null)
                     continue;
 
-                int tier = DeathMarkAbility.GetMarkedTier(hud.m_character);
+                int tier = GetMarkedTier(hud.m_character);
                 Transform? skull = hud.m_gui.transform.Find(HudSkullName);
                 if (tier <= 0)
                 {
@@ -390,7 +390,7 @@ internal static class DeathMarkAbility
 
                 // Created on first sight of the hud, reactivated if it was hidden.
                 if (skull == null)
-                    skull = DeathMarkAbility.CreateHudSkull(hud);
+                    skull = CreateHudSkull(hud);
                 if (skull != null && !skull.gameObject.activeSelf)
                     skull.gameObject.SetActive(true);
             }
