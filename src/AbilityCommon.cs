@@ -62,7 +62,7 @@ internal static class AbilityTargets
         hit.m_skill = shared.m_skillType;
         hit.m_skillRaiseAmount = attack.m_raiseSkillAmount;
         hit.m_damage = weapon.GetDamage();
-        hit.m_damage.Add(ammo.GetDamage(), 1);
+        hit.m_damage.Add(ammo.GetDamage());
         hit.m_point = point;
         hit.m_dir = dir;
         hit.m_ranged = true;

@@ -63,7 +63,7 @@ namespace Vikings_Archer
 
             // Arrows are spent only after the cooldown, ammo and prefab checks pass, so a missing
             // prefab costs nothing.
-            if (!AbilityAmmo.TryConsume(player, weapon, profile.ArrowCost, true, out AbilityAmmoContext ammo)) return;
+            if (!AbilityAmmo.TryConsume(player, weapon, profile.ArrowCost, true, out AbilityAmmoContext ammoContext)) return;
 
             Vector3 center = FindPlacePoint(player);
             Vector3 facing = player.transform.forward;
@@ -84,7 +84,7 @@ namespace Vikings_Archer
                 // Index 0 sits at the center and the rest share the ring, e.g. count 4 puts ring
                 // points at 0°, 120° and 240°; count 1 never reaches the ring.
                 Vector3 point = i == 0 ? center : GetRingPoint(center, i - 1, count - 1);
-                ZDOID uid = SpawnTurret(prefab, point, rotation, playerId, weapon, ammo.Ammo, profile);
+                ZDOID uid = SpawnTurret(prefab, point, rotation, playerId, weapon, ammoContext.Ammo, profile);
                 // A turret without a ZDO is not tracked, but its raven still appears.
                 if (uid != ZDOID.None) spawned.Add(uid);
                 SpawnRaven(point);
@@ -93,7 +93,7 @@ namespace Vikings_Archer
             ActiveByPlayer[playerId] = spawned;
             // Shots read weapon and ammo from here, and only the placing client has an entry, so
             // other clients never fire; each placement replaces it.
-            SourceByPlayer[playerId] = new ShotSource(weapon, ammo.Ammo);
+            SourceByPlayer[playerId] = new ShotSource(weapon, ammoContext.Ammo);
             AbilityCooldown.Sentinel.Start(player, weapon, profile.Cooldown);
         }
 
@@ -176,9 +176,9 @@ namespace Vikings_Archer
                     {
                         Transform t = __instance.transform;
                         if (target != null)
-                            __instance.m_newTargetEffect.Create(t.position, t.rotation, null, 1f, -1, default(ZDOID));
+                            __instance.m_newTargetEffect.Create(t.position, t.rotation);
                         else
-                            __instance.m_lostTargetEffect.Create(t.position, t.rotation, null, 1f, -1, default(ZDOID));
+                            __instance.m_lostTargetEffect.Create(t.position, t.rotation);
 
                         nview.InvokeRPC(ZNetView.Everybody, "RPC_SetTarget",
                             target != null ? target.GetZDOID() : ZDOID.None);
@@ -249,8 +249,8 @@ namespace Vikings_Archer
             GameCamera cam = GameCamera.instance;
             if (cam != null)
             {
-                Transform camera = cam.transform;
-                if (Physics.Raycast(camera.position, camera.forward, out RaycastHit hit, PlaceRayDistance,
+                Transform cameraTransform = cam.transform;
+                if (Physics.Raycast(cameraTransform.position, cameraTransform.forward, out RaycastHit hit, PlaceRayDistance,
                     AbilityLayers.Ground, QueryTriggerInteraction.Ignore))
                 {
                     // Camera hits beyond MaxPlaceDistance from the player are ignored.
@@ -262,9 +262,9 @@ namespace Vikings_Archer
             Vector3 fallback = player.transform.position + player.transform.forward * FallbackDistance;
             // Drops from 5 m above the fallback point; if nothing is hit within 20 m the point is
             // used as is.
-            if (Physics.Raycast(fallback + Vector3.up * 5f, Vector3.down, out RaycastHit hit2,
+            if (Physics.Raycast(fallback + Vector3.up * 5f, Vector3.down, out RaycastHit groundHit,
                 MaxPlaceDistance, AbilityLayers.Ground, QueryTriggerInteraction.Ignore))
-                return hit2.point;
+                return groundHit.point;
 
             return fallback;
         }
@@ -473,7 +473,7 @@ namespace Vikings_Archer
 
                 Transform eye = __instance.m_eye.transform;
                 __instance.m_shootEffect.Create(
-                    eye.position, eye.rotation, null, 1f, -1, default(ZDOID));
+                    eye.position, eye.rotation);
 
                 Vector3 direction = eye.forward;
                 GameObject arrow = Object.Instantiate(
@@ -518,7 +518,7 @@ namespace Vikings_Archer
             if (!_nview.IsOwner() || ZNet.instance == null || ZNetScene.instance == null) return;
 
             Player local = Player.m_localPlayer;
-            bool isOwner = local != null && local.GetPlayerID() == zdo.GetLong(SentinelAbility.KeyOwner, 0L);
+            bool placedByLocalPlayer = local != null && local.GetPlayerID() == zdo.GetLong(SentinelAbility.KeyOwner, 0L);
 
             long expire = zdo.GetLong(SentinelAbility.KeyExpire, 0L);
             // Zero means no expiry has been stored yet, and the turret is kept.
@@ -528,7 +528,7 @@ namespace Vikings_Archer
             // On the client holding the ZDO, a turret stays only while it is unexpired and this
             // client's player placed it, so a turret whose ZDO passes to another client is removed
             // at once.
-            if (isOwner && !expired) return;
+            if (placedByLocalPlayer && !expired) return;
 
             SentinelAbility.SpawnRaven(transform.position);
             ZNetScene.instance.Destroy(gameObject);
