@@ -90,7 +90,7 @@ internal static class MultiShotAbility
             }
 
             ItemDrop.ItemData weapon = __instance.GetCurrentWeapon();
-            if (!AbilityProfiles.TryGetMultiShot(__instance, weapon, out MultiShotProfile profile))
+            if (!AbilityProfiles.TryGetMultiShot(__instance, weapon, out _))
             {
                 return true;
             }
@@ -265,10 +265,10 @@ internal static class MultiShotAbility
         Vector3 baseVelocity = center.m_vel;
         // Angles are centred on the aim: 5 arrows 10 degrees apart give -20, -10, 0, 10 and 20. A
         // count of 1 leaves the arrow on its aim.
-        float origin = -(count - 1) * angleBetween * 0.5f;
+        float firstAngle = -(count - 1) * angleBetween * 0.5f;
 
         // The arrow already fired is turned to the first angle of the fan.
-        AimProjectile(center, Quaternion.AngleAxis(origin, Vector3.up) * baseVelocity);
+        AimProjectile(center, Quaternion.AngleAxis(firstAngle, Vector3.up) * baseVelocity);
         // Extra arrows need both the ammo's projectile prefab and the original hit data.
         if (projectilePrefab == null || hitData == null)
         {
@@ -277,8 +277,8 @@ internal static class MultiShotAbility
 
         for (int i = 1; i < count; i++)
         {
-            Vector3 velocity = Quaternion.AngleAxis(origin + (i * angleBetween), Vector3.up) * baseVelocity;
-            GameObject go = UnityEngine.Object.Instantiate(
+            Vector3 velocity = Quaternion.AngleAxis(firstAngle + (i * angleBetween), Vector3.up) * baseVelocity;
+            GameObject go = Object.Instantiate(
                 projectilePrefab,
                 center.transform.position,
                 Quaternion.LookRotation(velocity, Vector3.up));

@@ -108,7 +108,7 @@ internal static class RicochetAbility
             }
 
             ItemDrop.ItemData weapon = __instance.GetCurrentWeapon();
-            if (!AbilityProfiles.TryGetRicochet(__instance, weapon, out RicochetProfile profile))
+            if (!AbilityProfiles.TryGetRicochet(__instance, weapon, out _))
             {
                 return true;
             }
@@ -163,7 +163,7 @@ internal static class RicochetAbility
         [HarmonyPriority(Priority.First)]
         private static bool Prefix(Attack __instance, ref ItemDrop.ItemData ammoItem, ref bool __result)
         {
-            if (!ActiveAttacks.TryGetValue(__instance, out RicochetProfile ability))
+            if (!ActiveAttacks.TryGetValue(__instance, out RicochetProfile profile))
             {
                 return true;
             }
@@ -183,10 +183,10 @@ internal static class RicochetAbility
                 __instance,
                 player,
                 weapon,
-                ability.ArrowCost,
+                profile.ArrowCost,
                 true,
                 AbilityCooldown.Ricochet,
-                ability.Cooldown,
+                profile.Cooldown,
                 ref ammoItem,
                 out _);
             return false;
@@ -198,7 +198,7 @@ internal static class RicochetAbility
     {
         private static void Postfix(Attack __instance)
         {
-            if (!ActiveAttacks.TryGetValue(__instance, out RicochetProfile ability))
+            if (!ActiveAttacks.TryGetValue(__instance, out RicochetProfile profile))
             {
                 return;
             }
@@ -215,9 +215,9 @@ internal static class RicochetAbility
             BouncingArrows.Remove(projectile);
             BouncingArrows.Add(projectile, new BounceState(
                 new HashSet<Character>(),
-                ability.Bounces,
-                ability.BounceRange,
-                ability.DamageFalloff,
+                profile.Bounces,
+                profile.BounceRange,
+                profile.DamageFalloff,
                 speed));
         }
     }
