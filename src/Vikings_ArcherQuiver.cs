@@ -81,7 +81,7 @@ namespace Vikings_Archer
         private const string EmptySelectedPrefab = "-";
 
         private static ObjectDB _ammoDatabase;
-        private static int _ammoItemCount;
+        private static int _ammoDatabaseItemCount;
         private static bool _bowAmmoTypesBuilt;
 
         public readonly Inventory Inventory;
@@ -133,7 +133,7 @@ namespace Vikings_Archer
             if (!Vikings_ArcherPlugin.CE_QuiverCycle_Enabled.Value) return hint;
 
             string cycleKey = "<color=yellow><b>" +
-                              Vikings_ArcherPlugin.CE_QuiverCycle_Key.Value.ToString() + "</b></color>";
+                              Vikings_ArcherPlugin.CE_QuiverCycle_Key.Value + "</b></color>";
             string cycleHint = string.Format(Localization.instance.Localize("$varcher_quiver_cycle_hint"), cycleKey);
             return hint + "\n" + cycleHint;
         }
@@ -219,7 +219,7 @@ namespace Vikings_Archer
             List<ItemDrop.ItemData> items = new List<ItemDrop.ItemData>(Inventory.GetAllItems());
             // Row-major order, so cycling follows the grid. Example: in a 3-wide quiver, (1,2) has
             // index 2*3+1 = 7.
-            items.Sort((ItemDrop.ItemData a, ItemDrop.ItemData b) => GridIndex(a).CompareTo(GridIndex(b)));
+            items.Sort((a, b) => GridIndex(a).CompareTo(GridIndex(b)));
 
             List<ItemDrop.ItemData> candidates = new List<ItemDrop.ItemData>();
             HashSet<string> prefabs = new HashSet<string>(StringComparer.Ordinal);
@@ -305,8 +305,8 @@ namespace Vikings_Archer
 
                 // Older formats carry no cell, and the three-part form carries no selection
                 // either.
-                string selectedPrefab = "-";
-                string selectionBlob;
+                string selectedPrefab = EmptySelectedPrefab;
+                string inventoryBlob;
                 int selectedX = -1;
                 int selectedY = -1;
                 if (parts.Length == 6)
@@ -316,22 +316,22 @@ namespace Vikings_Archer
                     // check and search by prefab.
                     if (!int.TryParse(parts[3], out selectedX)) selectedX = -1;
                     if (!int.TryParse(parts[4], out selectedY)) selectedY = -1;
-                    selectionBlob = parts[5];
+                    inventoryBlob = parts[5];
                 }
                 else if (parts.Length == 4)
                 {
                     selectedPrefab = parts[2];
-                    selectionBlob = parts[3];
+                    inventoryBlob = parts[3];
                 }
                 else
                 {
-                    selectionBlob = parts[2];
+                    inventoryBlob = parts[2];
                 }
 
                 // Loads into a temporary inventory so that a failure at any step leaves the live
                 // Inventory untouched.
                 Inventory loadedInventory = new Inventory(InventoryName, Inventory.m_bkg, width, height);
-                byte[] bytes = Convert.FromBase64String(selectionBlob);
+                byte[] bytes = Convert.FromBase64String(inventoryBlob);
                 ZPackage package = new ZPackage(bytes);
                 // Reads the header only to get the stored item count. Inventory.Load then gets a
                 // fresh package over the same bytes, because this one has already moved past the
@@ -373,7 +373,7 @@ namespace Vikings_Archer
                 Inventory.m_height = size.y;
 
                 // A "-" in the saved field means no selection.
-                _selectedAmmoPrefab = selectedPrefab == "-" ? string.Empty : selectedPrefab;
+                _selectedAmmoPrefab = selectedPrefab == EmptySelectedPrefab ? string.Empty : selectedPrefab;
                 _selectedAmmoX = selectedX;
                 _selectedAmmoY = selectedY;
                 _selectedAmmoItem = null;
@@ -401,7 +401,7 @@ namespace Vikings_Archer
             ApplySelectionFlags();
             ZPackage package = new ZPackage();
             Inventory.Save(package);
-            string selectedPrefab = string.IsNullOrWhiteSpace(_selectedAmmoPrefab) ? "-" : _selectedAmmoPrefab;
+            string selectedPrefab = string.IsNullOrWhiteSpace(_selectedAmmoPrefab) ? EmptySelectedPrefab : _selectedAmmoPrefab;
             Value = Inventory.m_width + ";" + Inventory.m_height + ";" + selectedPrefab + ";" +
                     _selectedAmmoX + ";" + _selectedAmmoY + ";" +
                     Convert.ToBase64String(package.GetArray());
@@ -662,7 +662,7 @@ namespace Vikings_Archer
         {
             ObjectDB database = ObjectDB.instance;
             if (database == null || database.m_items == null || database.m_items.Count == 0) return;
-            if (_bowAmmoTypesBuilt && _ammoDatabase == database && _ammoItemCount == database.m_items.Count) return;
+            if (_bowAmmoTypesBuilt && _ammoDatabase == database && _ammoDatabaseItemCount == database.m_items.Count) return;
 
             BowAmmoTypes.Clear();
             foreach (GameObject prefab in database.m_items)
@@ -678,7 +678,7 @@ namespace Vikings_Archer
             }
 
             _ammoDatabase = database;
-            _ammoItemCount = database.m_items.Count;
+            _ammoDatabaseItemCount = database.m_items.Count;
             _bowAmmoTypesBuilt = BowAmmoTypes.Count > 0;
         }
     }
@@ -819,8 +819,7 @@ namespace Vikings_Archer
                 if (weapon.m_shared == null) return;
                 if (string.IsNullOrWhiteSpace(weapon.m_shared.m_ammoType)) return;
 
-                ItemDrop.ItemData quiverAmmo;
-                if (!TryFindEquippedQuiverAmmo(__instance, weapon.m_shared.m_ammoType, string.Empty, out quiverAmmo))
+                if (!TryFindEquippedQuiverAmmo(__instance, weapon.m_shared.m_ammoType, string.Empty, out ItemDrop.ItemData quiverAmmo))
                     return;
 
                 __result = quiverAmmo;
@@ -836,8 +835,7 @@ namespace Vikings_Archer
             {
                 if (!TryGetLocalPlayerInventory(__instance, out Player player)) return;
 
-                ItemDrop.ItemData quiverAmmo;
-                if (!TryFindEquippedQuiverAmmo(player, ammoName, matchPrefabName, out quiverAmmo)) return;
+                if (!TryFindEquippedQuiverAmmo(player, ammoName, matchPrefabName, out ItemDrop.ItemData quiverAmmo)) return;
 
                 __result = quiverAmmo;
             }
