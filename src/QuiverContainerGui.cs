@@ -42,7 +42,7 @@ internal static class QuiverContainerGui
 
         private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructionsList, ILGenerator ilg, MethodBase __originalMethod)
         {
-            MethodInfo containerInventory = AccessTools.DeclaredMethod(typeof(Container), nameof(Container.GetInventory));
+            MethodInfo containerGetInventory = AccessTools.DeclaredMethod(typeof(Container), nameof(Container.GetInventory));
             MethodInfo getOpenInventory = AccessTools.DeclaredMethod(typeof(QuiverContainerGui), nameof(GetOpenInventory));
             MethodInfo popSecondValue = AccessTools.DeclaredMethod(typeof(QuiverContainerGui), nameof(PopSecondValue));
             MethodInfo isOpen = AccessTools.DeclaredMethod(typeof(QuiverContainerGui), nameof(IsOpen));
@@ -51,7 +51,7 @@ internal static class QuiverContainerGui
             MethodInfo objectEquality = AccessTools.DeclaredMethod(typeof(Object), "op_Equality");
             MethodInfo objectImplicit = AccessTools.DeclaredMethod(typeof(Object), "op_Implicit");
 
-            if (containerInventory == null || getOpenInventory == null || popSecondValue == null ||
+            if (containerGetInventory == null || getOpenInventory == null || popSecondValue == null ||
                 isOpen == null || containerField == null || objectInequality == null ||
                 objectEquality == null || objectImplicit == null)
             {
@@ -69,7 +69,7 @@ internal static class QuiverContainerGui
             for (int i = 0; i < instructions.Count; i++)
             {
                 CodeInstruction instruction = instructions[i];
-                if (instruction.opcode == OpCodes.Callvirt && instruction.OperandIs(containerInventory))
+                if (instruction.opcode == OpCodes.Callvirt && instruction.OperandIs(containerGetInventory))
                 {
                     inventoryBridgeCount++;
                     yield return new CodeInstruction(OpCodes.Call, getOpenInventory);
@@ -394,7 +394,7 @@ internal static class QuiverContainerGui
             // The sound plays on both select and deselect. The message appears only when an arrow
             // became selected.
             if (selectedNow)
-                Selected(item);
+                ShowArrowSelectedMessage(item);
             return false;
         }
     }
@@ -404,7 +404,7 @@ internal static class QuiverContainerGui
         if (item == null) return;
 
         PlaySelectionSound(item);
-        Selected(item);
+        ShowArrowSelectedMessage(item);
     }
 
     internal static void OnAmmoAutoSelected(QuiverItemData quiver, ItemDrop.ItemData ammo)
@@ -419,7 +419,7 @@ internal static class QuiverContainerGui
         NotifyArrowSelected(ammo);
     }
 
-    private static void Selected(ItemDrop.ItemData item)
+    private static void ShowArrowSelectedMessage(ItemDrop.ItemData item)
     {
         string itemName = Localization.instance.Localize(item.m_shared.m_name);
         string message = string.Format(Localization.instance.Localize("$varcher_quiver_arrow_selected"), itemName);
@@ -649,13 +649,13 @@ internal static class QuiverContainerGui
             label.text = "X";
         }
 
-        Button? component = button.GetComponent<Button>();
-        if (component != null)
+        Button? closeButton = button.GetComponent<Button>();
+        if (closeButton != null)
         {
             // A fresh event drops the listeners copied from the upgrade tab, so the button only
             // closes the quiver.
-            component.onClick = new Button.ButtonClickedEvent();
-            component.onClick.AddListener(() => CloseByButton(gui));
+            closeButton.onClick = new Button.ButtonClickedEvent();
+            closeButton.onClick.AddListener(() => CloseByButton(gui));
         }
 
         // Starts hidden. RefreshOpen shows the tab and CloseOpenQuiver hides it.
@@ -732,7 +732,7 @@ internal static class QuiverContainerGui
         CloseOpenQuiver(gui, hideContainer: false, resetFirstContainerUpdate: false);
     }
 
-    private static bool IsUsePressed()
+    private static bool IsOpenKeyHeld()
     {
         KeyboardShortcut key = Vikings_ArcherPlugin.CE_QuiverOpen_Key.Value;
         if (key.MainKey == KeyCode.None || !ZInput.GetKey(key.MainKey)) return false;
@@ -741,7 +741,7 @@ internal static class QuiverContainerGui
         return true;
     }
 
-    private static bool IsUseKeyDown()
+    private static bool IsOpenKeyDown()
     {
         KeyCode key = Vikings_ArcherPlugin.CE_QuiverOpen_Key.Value.MainKey;
         // Only the main key's first frame counts here, with modifiers ignored, so refusal messages
@@ -775,7 +775,7 @@ internal static class QuiverContainerGui
     {
         // The key must be held with all its modifiers. With a mouse, a pointer anywhere over the
         // player grid blocks the close, even over an empty slot.
-        if (!IsUsePressed()) return false;
+        if (!IsOpenKeyHeld()) return false;
         if (!ZInput.IsGamepadActive() &&
             RectTransformUtility.RectangleContainsScreenPoint(gui.m_playerGrid.m_gridRoot, ZInput.pointerPosition))
             return true;
@@ -787,7 +787,7 @@ internal static class QuiverContainerGui
     internal static bool CanOpenByKey(InventoryGui gui, out ItemDrop.ItemData? item)
     {
         item = null;
-        if (!IsUsePressed()) return false;
+        if (!IsOpenKeyHeld()) return false;
 
         ItemDrop.ItemData? pointed = GetPointedPlayerItem(gui);
         if (pointed?.Data().Get<QuiverItemData>() == null) return false;
@@ -795,13 +795,13 @@ internal static class QuiverContainerGui
         // the item is the equipped quiver.
         if (!_selectedItemBridgeReady)
         {
-            if (IsUseKeyDown())
+            if (IsOpenKeyDown())
                 Player.m_localPlayer?.Message(MessageHud.MessageType.Center, "$varcher_quiver_unavailable");
             return false;
         }
         if (ArcherCustomSlot.Quiver.GetEquipped(Player.m_localPlayer) != pointed)
         {
-            if (IsUseKeyDown())
+            if (IsOpenKeyDown())
                 Player.m_localPlayer?.Message(MessageHud.MessageType.Center, "$varcher_quiver_equip_to_open");
             return false;
         }
