@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ItemManager;
 using UnityEngine;
-using Vikings_Archer;
 
 namespace Vikings_Archer
 {
